@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# The project's setup: installs what is missing (Mono, Xvfb, MariaDB, a CJK font, gcc), starts MariaDB
+# The project's setup: installs what is missing (Mono, Xvfb, MariaDB, a CJK font, gcc, the zh_CN locale), starts MariaDB
 # on 127.0.0.1 when it is not running, creates the database and its user from setup/settings.ini, loads
 # setup/schema.sql, and lays down the platform's Access file when it is missing.
 set -euo pipefail
@@ -12,9 +12,17 @@ command -v xvfb-run >/dev/null || need+=(xvfb xauth)
 command -v mysqld >/dev/null || [ -x /usr/sbin/mariadbd ] || need+=(mariadb-server)
 [ -f /usr/share/fonts/truetype/wqy/wqy-zenhei.ttc ] || need+=(fonts-wqy-zenhei)
 command -v gcc >/dev/null || need+=(gcc)
+command -v locale-gen >/dev/null || need+=(locales)
 if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
+fi
+
+# The product's locale, so LANG=zh_CN.UTF-8 also holds for the C library (console output, Gtk)
+if ! locale -a 2>/dev/null | grep -qi '^zh_CN.utf8$'; then
+  sed -i 's/^# *zh_CN.UTF-8 UTF-8/zh_CN.UTF-8 UTF-8/' /etc/locale.gen
+  grep -q '^zh_CN.UTF-8 UTF-8' /etc/locale.gen || echo 'zh_CN.UTF-8 UTF-8' >> /etc/locale.gen
+  locale-gen >/dev/null
 fi
 
 if ! mysqladmin -uroot status >/dev/null 2>&1; then

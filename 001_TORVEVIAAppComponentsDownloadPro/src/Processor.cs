@@ -249,13 +249,12 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 							// on InnerText.
 							strSQL="update T_Base_EntProductSuperviseInfo set ExmporMonitorFlag=0 where EnterpriseCode=? and ProductCiqCode=?";
 							node=item.SelectSingleNode("TechRegCode");
-							// Parameters are added on every pass but never cleared, so a second
-							// item would bind onto a command that already holds two parameters.
 							SetParam(cmd,node.InnerText.Trim(),DbType.String);
 							node=item.SelectSingleNode("ProductCIQCode");
 							SetParam(cmd,node.InnerText.Trim(),DbType.String);
 							cmd.CommandText=strSQL;
 							cmd.ExecuteNonQuery();
+							cmd.Parameters.Clear();
 						}
 						break;
 					case "INSPComposeBatchReceived;4":
@@ -292,6 +291,7 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 							SetParam(cmd,node.InnerText.Trim(),DbType.String);
 							cmd.CommandText=strSQL;
 							cmd.ExecuteNonQuery();
+							cmd.Parameters.Clear();
 						}
 						break;
 					case "INSPDeclarePassNotice;4":
@@ -309,6 +309,7 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 							SetParam(cmd,node.InnerText.Trim(),DbType.String);
 							cmd.CommandText=strSQL;
 							cmd.ExecuteNonQuery();
+							cmd.Parameters.Clear();
 						}
 						break;
 					case "SPVPbatchPreauditConfirm;4":

@@ -551,7 +551,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 				datacount=0;		
 				//使用Try来来执行
 				try{
-					myStreamReader = new StreamReader(@this.txtsource.Text); 
+					myStreamReader = new StreamReader(this.txtsource.Text); 
 					string strData = myStreamReader.ReadToEnd();				
 					// Statements are split on every semicolon, so a value containing ';' would
 					// break a statement in two. The export routines turn ';' inside values into
@@ -688,7 +688,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 				//使用Try来来执行
 				try
 				{
-					myStreamWriter = new StreamWriter(@this.txtsource.Text,false,System.Text.Encoding.UTF8);
+					myStreamWriter = new StreamWriter(this.txtsource.Text,false,System.Text.Encoding.UTF8);
 					myStreamReader = new StreamReader(ORMapping.Utils.AppConfigurationSettings.BaseDirectory  + "\\OutputData.txt");
 					strData = myStreamReader.ReadToEnd();
 					datacount=0;

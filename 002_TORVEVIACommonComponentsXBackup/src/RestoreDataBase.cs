@@ -537,14 +537,14 @@ namespace TORVEVIA.CommonComponents.XBackup
 
         }
 
-        private static string QuoteName(string name)
+        internal static string QuoteName(string name)
         {
             // Wraps a name in brackets and doubles any "]". For example, a]b becomes [a]]b]. A
             // null name gives [].
             return "[" + (name == null ? "" : name.Replace("]", "]]")) + "]";
         }
 
-        private static string QuoteLiteral(string value)
+        internal static string QuoteLiteral(string value)
         {
             // Doubles single quotes so the value can sit inside a '...' literal. For example,
             // O'Neil becomes O''Neil. Null gives an empty string.

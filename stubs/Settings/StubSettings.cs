@@ -13,7 +13,7 @@ namespace StubSupport
 			get
 			{
 				string dir = AppDomain.CurrentDomain.BaseDirectory;
-				return dir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? dir : dir + Path.DirectorySeparatorChar;
+				return dir.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()) ? dir : dir + System.IO.Path.DirectorySeparatorChar;
 			}
 		}
 
