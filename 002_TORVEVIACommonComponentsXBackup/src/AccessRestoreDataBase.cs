@@ -584,9 +584,10 @@ namespace TORVEVIA.CommonComponents.XBackup
                     case "runweekly":
                         lvi.SubItems.Add("每周");
                         // DaysOfTheWeek is a comma list with 1 = Monday through 7 = Sunday.
-                        // Unknown values fall back to Monday. For example, "1,3" becomes
+                        // Unknown values fall back to Monday; the empty entry after the trailing comma is
+                        // skipped. For example, "1,3," becomes
                         // "星期一|星期三|".
-                        string[] keys = element.SelectSingleNode("DaysOfTheWeek").InnerText.Split(',');
+                        string[] keys = element.SelectSingleNode("DaysOfTheWeek").InnerText.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                         string dayofweek = "";
                         for (int j = 0; j < keys.Length; j++)
                         {
@@ -762,14 +763,14 @@ namespace TORVEVIA.CommonComponents.XBackup
                 , MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.No) return;
             try
             {
-                // Index 7 is the plan name. Matching is case-insensitive, and only the first plan
-                // with that name is changed.
+                // Index 7 is the plan name. Matching is case-insensitive; every manual backup is a
+                // plan of the same name, so the plan must also be the one that holds the record.
                 string planname = lvi.SubItems[7].Text.Trim().ToLower();
                 XmlNode note = doc.SelectSingleNode("ScheduledTasks/Scheduler/TaskList");
                 XmlNodeList noteList = note.SelectNodes("Task");
                 foreach (XmlElement item in noteList)
                 {
-                    if (item.GetAttribute("Name").Trim().ToLower() == planname)
+                    if (item.GetAttribute("Name").Trim().ToLower() == planname && item.SelectSingleNode("BackupFiles") == ((XmlNode)lvi.Tag).ParentNode)
                     {
                         XmlNode fileNode = item.SelectSingleNode("BackupFiles");
                         if (fileNode != null)
@@ -981,7 +982,7 @@ namespace TORVEVIA.CommonComponents.XBackup
                             break;
                         case "runweekly":
                             int i0 = 0;
-                            string[] keys = element.SelectSingleNode("DaysOfTheWeek").InnerText.Split(',');
+                            string[] keys = element.SelectSingleNode("DaysOfTheWeek").InnerText.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                             for (int j = 0; j < keys.Length; j++)
                             {
                                 switch (keys[j].Trim())
@@ -1016,8 +1017,8 @@ namespace TORVEVIA.CommonComponents.XBackup
                                         break;
                                 }
                             }
-                            // Split always yields at least one element, and the default case sets
-                            // a bit. So i0 cannot be 0 on this path.
+                            // The empty entry after the trailing comma is skipped, so an empty list
+                            // of days leaves i0 at 0.
                             if (i0 == 0) throw new Exception("请确定在星期几进行备份");
                             task = schedule.Tasks.NewTask(objRestoreAccess.GetTaskName(schedule, "RunWeekly"));
                             DateTime beginTime1 = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(element.SelectSingleNode("BeginHour").InnerText), int.Parse(element.SelectSingleNode("BeginMinute").InnerText), DateTime.Now.Second);
