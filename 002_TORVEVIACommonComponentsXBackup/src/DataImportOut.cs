@@ -355,7 +355,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 					
 					if (Sql.Length>0)
 					{
-						totalcount = Sql.Length;
+						totalcount = 0;
 						for (int i=0;i<Sql.Length;i++)
 						{
 							//防止空指针
@@ -365,6 +365,7 @@ namespace TORVEVIA.CommonComponents.XBackup
                             }
 							//保存出错语句
                             str = Sql[i];
+                            totalcount++;	//只计非空语句
                             cm.CommandText = Sql[i];
                             try
                             {
