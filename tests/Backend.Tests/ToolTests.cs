@@ -47,7 +47,10 @@ namespace Backend.Tests
 			Plans.Reset("live data");
 			string folder = Screens.TempDir();
 			using (FrmDBTool form = OpenTool(true, "", folder))
+			{
+				Assert.Equal(16, form.Icon.Width);
 				Assert.Equal(new[] { "操作成功！" }, Start(form));
+			}
 			Assert.Equal("live data", File.ReadAllText(Path.Combine(folder, "telnoto_iQS.mdb")));
 		}
 
