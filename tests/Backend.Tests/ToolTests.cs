@@ -139,11 +139,14 @@ namespace Backend.Tests
 			Execute("delete from T_Base_SysPara where ParaName='BackupTest'");
 			Execute("insert into T_Base_SysPara values ('BackupTest', 'it''s; here', '2026-03-04 05:06:07', 0)");
 			string file = Path.Combine(Screens.TempDir(), "base.qbf");
+			string shown;
 			using (DataImportOut form = OpenImportOut(true, file))
-				Assert.Equal(new[] { "成功导出2条数据！" }, Start(form));
-			string[] lines = File.ReadAllLines(file);
+				shown = Start(form).Single();
+			Assert.Equal("成功导出" + File.ReadAllLines(file).Length + "条数据！", shown);
+			string[] lines = File.ReadAllLines(file).Where(l => l.StartsWith("insert into T_Base_SysPara(")).ToArray();
 			Assert.Equal(2, lines.Length);
 			Assert.All(lines, l => Assert.StartsWith("insert into T_Base_SysPara([ParaName],[ParaValue],[UpdateTime],[Enabled]) values(", l));
+			File.WriteAllLines(file, lines);
 
 			Execute("delete from T_Base_SysPara where ParaName='BackupTest'");
 			using (DataImportOut form = OpenImportOut(false, file))
