@@ -365,7 +365,7 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 					if(dr.Read())
 					{
 						// This maps the stored state and the incoming AudiFlag to the new state.
-						// From stored -1: 0 gives 0, 2 gives 1, anything else gives 2. From stored
+						// From stored -1: 0 gives 0, 1 gives 1, anything else gives 2. From stored
 						// 1: 0 gives 3, 1 gives 4, anything else gives 5. Stored 0 or 2 is
 						// rejected. Any other stored value leaves au at its default of 1.
 						switch(int.Parse(dr["AudiFlag"].ToString()))
@@ -374,7 +374,7 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 								if(newau==0)
 									au=0; //则设置预审中状态
 								else
-									if(newau==2)
+									if(newau==1)
 									au=1;//设置通过状态
 								else
 									au=2;//设置异常状态
@@ -405,7 +405,8 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 				}
 				finally
 				{
-					dr.Close();
+					if(dr!=null)
+						dr.Close();
 				}
 
 				// AudiFlag is written as a quoted literal, while the two positional parameters
@@ -477,8 +478,7 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 			XmlNodeList nodes=xmlDoc.SelectNodes("ES/EnterpriseProductInfo");
 			if(nodes.Count==0)
 				throw new XRMappingException("报文中不存在产品信息");
-			// Only the first EnterpriseProductInfo is handled. Sub items below are still selected
-			// from the whole document.
+			// Only the first EnterpriseProductInfo is handled, with its own sub items.
 			XmlNode node=nodes[0];
 			
 			string strTechRegCode=GetEntProductFieldInfo(node,"TechRegCode");
@@ -680,7 +680,7 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 //			<ProdModel>construction</ProdModel>
 //			</EnterpriseProductInfoSub>
 //			</OBJ_EnterpriseProductInfoSub>
-			XmlNodeList subnodes=xmlDoc.SelectNodes("ES/EnterpriseProductInfo/OBJ_EnterpriseProductInfoSub/EnterpriseProductInfoSub");
+			XmlNodeList subnodes=node.SelectNodes("OBJ_EnterpriseProductInfoSub/EnterpriseProductInfoSub");
 			if(subnodes.Count>0)
 			{
 				foreach(XmlNode item in subnodes)

@@ -796,17 +796,16 @@ namespace TORVEVIA.CommonComponents.XBackup
 				if(b)
 				{
 					MessageBox.Show("备份数据库成功！","系统提示",MessageBoxButtons.OK,MessageBoxIcon.Warning,MessageBoxDefaultButton.Button1);
+					// DialogResult OK closes the dialog only after a successful setup; after a
+					// validation message the dialog stays open for the user to correct it.
+					this.DialogResult = DialogResult.OK;	
 				}				
-				// DialogResult OK closes the dialog even when All_SetUp returned false after a
-				// validation message.
-				this.DialogResult = DialogResult.OK;	
 			}
 			catch(Exception err)
 			{
 				this.Cursor = System.Windows.Forms.Cursors.Default;
-				// The exception is rethrown to the caller, and DialogResult stays unset, so the
-				// dialog remains open.
-				throw err;
+				// The error is shown, and DialogResult stays unset, so the dialog remains open.
+				MessageBox.Show(err.Message,"提示",MessageBoxButtons.OK,MessageBoxIcon.Warning);
 			}
 		}
 		/// <summary>
@@ -1227,8 +1226,11 @@ namespace TORVEVIA.CommonComponents.XBackup
 				#endregion
 				return true;
 			}
-			catch(ArgumentException)
+			catch(ArgumentException err)
 			{
+				// Only a scheduled task can already exist; a manual backup reports its own error.
+				if(All_Manu.Checked)
+					throw err;
 				throw new Exception("该备份计划已经存在！");
 			}
 			catch(Exception err)

@@ -401,9 +401,8 @@ namespace TORVEVIA.CommonComponents.XBackup
                     // full database image, which is written out before it is copied over the live
                     // file.
                     byte[] b = objRestoreAccess.UnZipData(Convert.FromBase64String(ele.InnerText));
-                    // FileMode.OpenOrCreate does not truncate. If a longer temp file is left
-                    // behind from an earlier run, its trailing bytes survive past b.Length.
-                    FileStream f = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "iQSDBtmp.mdb", FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
+                    // FileMode.Create truncates a longer temp file left behind from an earlier run.
+                    FileStream f = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "iQSDBtmp.mdb", FileMode.Create, FileAccess.Write, FileShare.None);
                     f.Write(b, 0, b.Length);
                     f.Close();
                     // revertAccess throws if the copy fails. In that case the delete below is
@@ -941,8 +940,10 @@ namespace TORVEVIA.CommonComponents.XBackup
             w.Refresh();
             try
             {
-                doc = objRestoreAccess.loadPlanDocument();
-                XmlNode note = doc.SelectSingleNode("ScheduledTasks/Scheduler/TaskList");
+                // The plans are read into a document of their own, so the listed items keep
+                // pointing at the document that a later delete edits and saves.
+                XmlDocument planDoc = objRestoreAccess.loadPlanDocument();
+                XmlNode note = planDoc.SelectSingleNode("ScheduledTasks/Scheduler/TaskList");
                 XmlNodeList noteList = note.SelectNodes("Task");
                 if (computerName == "")	//本机
                     schedule = new Scheduler();
@@ -1064,8 +1065,7 @@ namespace TORVEVIA.CommonComponents.XBackup
                             task.Comment = "iQS数据库月备份计划";
                             break;
                     }
-                    // For any Type other than the three handled above, task keeps the previous
-                    // plan's value. It may also still be null.
+                    // For any Type other than the three handled above, task is still null.
                     task.ApplicationName = "DBBackupPlan.exe";
                     task.WorkingDirectory = ORMapping.Utils.AppConfigurationSettings.BaseDirectory;
                     // An empty account with a null password selects the system account.
@@ -1080,6 +1080,8 @@ namespace TORVEVIA.CommonComponents.XBackup
                     task.IdleWaitDeadlineMinutes = 20;
                     task.Creator = "iQS";
                     task.Save();
+                    task.Dispose();
+                    task = null;
                 }
                 w.Close();
             }
@@ -1093,7 +1095,7 @@ namespace TORVEVIA.CommonComponents.XBackup
             finally
             {
                 this.Cursor = Cursors.Default;
-                // Only the last created task is disposed here. Earlier ones in the loop are not.
+                // A task left unsaved by an error is disposed here; saved ones are disposed in the loop.
                 if (task != null) task.Dispose();
                 schedule = null;
             }
@@ -1154,8 +1156,11 @@ namespace TORVEVIA.CommonComponents.XBackup
                 initBackFiles(noteList);
                 initPlan(noteList);
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("加载失败:" + ex.Message, "提示"
+                    , MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
         }
     }
 }

@@ -311,7 +311,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 
 				if (this.folderBrowserDialog1.ShowDialog() == DialogResult.OK)
 				{
-					string sFileName = System.DateTime.Now.ToString("yyMMddhhmmss");
+					string sFileName = System.DateTime.Now.ToString("yyMMddHHmmss");
 					if (this.folderBrowserDialog1.SelectedPath.EndsWith(@"\"))
 						this.txtsource.Text = this.folderBrowserDialog1.SelectedPath.ToString() + sFileName + ".qbf";
 					else
@@ -388,7 +388,8 @@ namespace TORVEVIA.CommonComponents.XBackup
 				finally
 				{
 					cn.Close();
-					streamReader.Close();	
+					if (streamReader != null)
+						streamReader.Close();	
 					streamReader = null;
 				}
 			}
@@ -501,7 +502,8 @@ namespace TORVEVIA.CommonComponents.XBackup
 				finally
 				{
 					cn.Close();
-					streamWriter.Close();
+					if (streamWriter != null)
+						streamWriter.Close();
 					streamWriter = null;
 					if (streamReader != null)
 						streamReader.Close();
@@ -622,7 +624,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								else if(adods.Tables[0].Rows[r][i].Equals(""))
 									strInsert2+="'',";
 								else
-									strInsert2+="'" + adods.Tables[0].Rows[r][i].ToString().Trim().Replace("'", ",").Replace(";", "；") + "',"; 
+									strInsert2+="'" + adods.Tables[0].Rows[r][i].ToString().Trim().Replace("'", "''").Replace(";", "；") + "',"; 
 								break;
 							case "System.Int32":
 								if(adods.Tables[0].Rows[r][i].Equals(System.DBNull.Value))
@@ -647,7 +649,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								else if(adods.Tables[0].Rows[r][i].Equals(""))
 									strInsert2+="'',";
 								else
-									strInsert2+=adods.Tables[0].Rows[r][i].ToString() +","; 
+									strInsert2+=Convert.ToString(adods.Tables[0].Rows[r][i], System.Globalization.CultureInfo.InvariantCulture) +","; 
 								break;
 							case "System.DateTime":
 								if(adods.Tables[0].Rows[r][i].Equals(System.DBNull.Value))
@@ -655,7 +657,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								else if(adods.Tables[0].Rows[r][i].Equals(""))
 									strInsert2+="'',";
 								else
-									strInsert2+="'" + adods.Tables[0].Rows[r][i].ToString() + "',"; 
+									strInsert2+="'" + ((DateTime)adods.Tables[0].Rows[r][i]).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "',"; 
 								break;
 							case "System.Boolean":
 								if(adods.Tables[0].Rows[r][i].Equals(System.DBNull.Value))
@@ -740,7 +742,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								else if(adods.Tables[0].Rows[r][i].Equals(""))
 									strInsert2+="'',";
 								else
-									strInsert2+="'" + adods.Tables[0].Rows[r][i].ToString().Trim().Replace("'", ",").Replace(";", "；") + "',"; 
+									strInsert2+="'" + adods.Tables[0].Rows[r][i].ToString().Trim().Replace("'", "''").Replace(";", "；") + "',"; 
 								break;
 							case "System.Int32":
 								if(adods.Tables[0].Rows[r][i].Equals(System.DBNull.Value))
@@ -765,7 +767,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								else if(adods.Tables[0].Rows[r][i].Equals(""))
 									strInsert2+="'',";
 								else
-									strInsert2+=adods.Tables[0].Rows[r][i].ToString() +","; 
+									strInsert2+=Convert.ToString(adods.Tables[0].Rows[r][i], System.Globalization.CultureInfo.InvariantCulture) +","; 
 								break;
 							case "System.DateTime":
 								if(adods.Tables[0].Rows[r][i].Equals(System.DBNull.Value))
@@ -773,7 +775,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								else if(adods.Tables[0].Rows[r][i].Equals(""))
 									strInsert2+="'',";
 								else
-									strInsert2+="'" + adods.Tables[0].Rows[r][i].ToString() + "',"; 
+									strInsert2+="'" + ((DateTime)adods.Tables[0].Rows[r][i]).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "',"; 
 								break;
 							case "System.Boolean":
 								if(adods.Tables[0].Rows[r][i].Equals(System.DBNull.Value))

@@ -358,7 +358,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 					btnsource.Visible =true;
 					txttarget.Visible=false;
 					btntarget.Visible=false;
-					lblSource.Visible =false;
+					lblSpection.Visible =false;
 					lblTarget.Visible=false;
 
 				}
@@ -603,9 +603,9 @@ namespace TORVEVIA.CommonComponents.XBackup
 				finally
 				{
 					dbConn.Close();	
-					// If the StreamReader constructor threw, myStreamReader is still null here and
-					// Close raises a NullReferenceException that replaces the original error.
-					myStreamReader.Close();
+					// If the StreamReader constructor threw, myStreamReader is still null here.
+					if(myStreamReader!=null)
+						myStreamReader.Close();
 					myStreamReader = null;
 				}
 			}
@@ -636,9 +636,9 @@ namespace TORVEVIA.CommonComponents.XBackup
 				DataFile = new System.IO.FileInfo(this.txtsource.Text);
 				if(!DataFile.Exists)
 				{
-					// Create returns an open stream that is not closed, so the new empty file
-					// stays locked by this process until that stream is collected.
-					DataFile.Create();
+					// Create returns an open stream, closed at once so the new empty file is not
+					// left locked by this process.
+					DataFile.Create().Close();
 					DataFile = null;
 				}
 
@@ -728,9 +728,11 @@ namespace TORVEVIA.CommonComponents.XBackup
 				finally
 				{
 					dbConn.Close();
-					myStreamWriter.Close();	
+					if(myStreamWriter!=null)
+						myStreamWriter.Close();	
 					myStreamWriter = null;
-					myStreamReader.Close();
+					if(myStreamReader!=null)
+						myStreamReader.Close();
 					myStreamReader = null;
 					Step("",100);
 				}				
@@ -796,7 +798,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								else if(myDataSet.Tables[0].Rows[j][k].Equals(""))
 									content += "'',";
 								else
-									content += "'"+myDataSet.Tables[0].Rows[j][k].ToString().Trim().Replace("'",",").Replace(";","；")+"',";
+									content += "'"+myDataSet.Tables[0].Rows[j][k].ToString().Trim().Replace("'","''").Replace(";","；")+"',";
 								break;
 							case "System.Int32":
 								if(myDataSet.Tables[0].Rows[j][k].Equals(System.DBNull.Value))
@@ -820,7 +822,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								else if(myDataSet.Tables[0].Rows[j][k].Equals(""))
 									content += "'',";
 								else
-									content += myDataSet.Tables[0].Rows[j][k].ToString()+",";
+									content += Convert.ToString(myDataSet.Tables[0].Rows[j][k],System.Globalization.CultureInfo.InvariantCulture)+",";
 								break;
 							case "System.Double":
 								if(myDataSet.Tables[0].Rows[j][k].Equals(System.DBNull.Value))
@@ -828,7 +830,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								else if(myDataSet.Tables[0].Rows[j][k].Equals(""))
 									content += "'',";
 								else
-									content += myDataSet.Tables[0].Rows[j][k].ToString()+",";
+									content += Convert.ToString(myDataSet.Tables[0].Rows[j][k],System.Globalization.CultureInfo.InvariantCulture)+",";
 								break;
 							case "System.DateTime":
 								if(myDataSet.Tables[0].Rows[j][k].Equals(System.DBNull.Value))
@@ -836,7 +838,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								else if(myDataSet.Tables[0].Rows[j][k].Equals(""))
 									content += "'',";
 								else
-									content +="'"+myDataSet.Tables[0].Rows[j][k].ToString()+"',";
+									content +="'"+((DateTime)myDataSet.Tables[0].Rows[j][k]).ToString("yyyy-MM-dd HH:mm:ss",System.Globalization.CultureInfo.InvariantCulture)+"',";
 								break;							
 							case "System.Boolean":
 								if(myDataSet.Tables[0].Rows[j][k].Equals(System.DBNull.Value))
@@ -930,7 +932,7 @@ namespace TORVEVIA.CommonComponents.XBackup
                                 else if (myDataSet.Tables[0].Rows[j][k].Equals(""))
 									content += "'',";
 								else
-                                    content += "'" + myDataSet.Tables[0].Rows[j][k].ToString().Trim().Replace("'", ",").Replace(";", "；") + "',";
+                                    content += "'" + myDataSet.Tables[0].Rows[j][k].ToString().Trim().Replace("'", "''").Replace(";", "；") + "',";
 								break;
 							case "System.Int32":
 								if(myDataSet.Tables[0].Rows[j][k].Equals(System.DBNull.Value))
@@ -954,7 +956,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								else if(myDataSet.Tables[0].Rows[j][k].Equals(""))
 									content += "'',";
 								else
-									content += myDataSet.Tables[0].Rows[j][k].ToString()+",";
+									content += Convert.ToString(myDataSet.Tables[0].Rows[j][k],System.Globalization.CultureInfo.InvariantCulture)+",";
 								break;
 							case "System.Double":
 								if(myDataSet.Tables[0].Rows[j][k].Equals(System.DBNull.Value))
@@ -962,7 +964,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								else if(myDataSet.Tables[0].Rows[j][k].Equals(""))
 									content += "'',";
 								else
-									content += myDataSet.Tables[0].Rows[j][k].ToString()+",";
+									content += Convert.ToString(myDataSet.Tables[0].Rows[j][k],System.Globalization.CultureInfo.InvariantCulture)+",";
 								break;
 							case "System.DateTime":
 								if(myDataSet.Tables[0].Rows[j][k].Equals(System.DBNull.Value))
@@ -970,7 +972,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								else if(myDataSet.Tables[0].Rows[j][k].Equals(""))
 									content += "'',";
 								else
-									content +="'"+myDataSet.Tables[0].Rows[j][k].ToString()+"',";
+									content +="'"+((DateTime)myDataSet.Tables[0].Rows[j][k]).ToString("yyyy-MM-dd HH:mm:ss",System.Globalization.CultureInfo.InvariantCulture)+"',";
 								break;							
 							case "System.Boolean":
 								if(myDataSet.Tables[0].Rows[j][k].Equals(System.DBNull.Value))

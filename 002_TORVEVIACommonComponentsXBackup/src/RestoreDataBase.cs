@@ -558,40 +558,40 @@ namespace TORVEVIA.CommonComponents.XBackup
             server.LoginSecure = false;
             server.Connect(host, "sa", password);
 
-            SQLDMO.QueryResults res = server.EnumProcesses(-1);
-
-            int tSPIDIndex = -1;
-            int tDBnameIndex = -1;
-
-
-            // EnumProcesses columns are found by name, case-insensitively, rather than by fixed
-            // position. If SPID or DBNAME is missing, its index stays -1.
-            for (int i = 1; i <= res.Columns; i++)
-            {
-                string tcolname = res.get_ColumnName(i);
-                if (tcolname.ToUpper().Trim() == "SPID")
-                    tSPIDIndex = i;
-                else if (tcolname.ToUpper().Trim() == "DBNAME")
-                    tDBnameIndex = i;
-
-                if (tSPIDIndex != -1 && tDBnameIndex != -1)
-                {
-                    break;
-                }
-            }//end for i
-
-            // Every session on the target database is killed before restoring, because a restore
-            // needs exclusive use of the database. The name comparison ignores case.
-            for (int i = 1; i <= res.Rows; i++)
-            {
-                int spid = res.GetColumnLong(i, tSPIDIndex);
-                string dbname = res.GetColumnString(i, tDBnameIndex);
- 
-                if (dbname.ToUpper() == databaseName.ToUpper())
-                    server.KillProcess(spid);
-            }
             try
             {
+                SQLDMO.QueryResults res = server.EnumProcesses(-1);
+
+                int tSPIDIndex = -1;
+                int tDBnameIndex = -1;
+
+
+                // EnumProcesses columns are found by name, case-insensitively, rather than by fixed
+                // position. If SPID or DBNAME is missing, its index stays -1.
+                for (int i = 1; i <= res.Columns; i++)
+                {
+                    string tcolname = res.get_ColumnName(i);
+                    if (tcolname.ToUpper().Trim() == "SPID")
+                        tSPIDIndex = i;
+                    else if (tcolname.ToUpper().Trim() == "DBNAME")
+                        tDBnameIndex = i;
+
+                    if (tSPIDIndex != -1 && tDBnameIndex != -1)
+                    {
+                        break;
+                    }
+                }//end for i
+
+                // Every session on the target database is killed before restoring, because a restore
+                // needs exclusive use of the database. The name comparison ignores case.
+                for (int i = 1; i <= res.Rows; i++)
+                {
+                    int spid = res.GetColumnLong(i, tSPIDIndex);
+                    string dbname = res.GetColumnString(i, tDBnameIndex);
+ 
+                    if (dbname.ToUpper() == databaseName.ToUpper())
+                        server.KillProcess(spid);
+                }
                 //还原数据库
                 //循环恢复选中的备份文件
                 ListViewItem importItem;
@@ -606,7 +606,7 @@ namespace TORVEVIA.CommonComponents.XBackup
                         // device name, 7 Position, 8 machine_name. Adding or reordering a subitem
                         // there shifts these indexes.
                         backFile = importItem.SubItems[7].Text.ToString();
-                        restore = importItem.SubItems[4].Text.ToString().Replace(@"\", @"\\");
+                        restore = importItem.SubItems[4].Text.ToString();
                         // A set recorded on this machine whose file no longer exists is skipped
                         // here, matching the filter used when the list was built. Sets from other
                         // machines are restored without a local file check.
@@ -681,37 +681,37 @@ namespace TORVEVIA.CommonComponents.XBackup
             server.LoginSecure = false;
             server.Connect(host, "sa", password);
 
-            SQLDMO.QueryResults res = server.EnumProcesses(-1);
-
-            int tSPIDIndex = -1;
-            int tDBnameIndex = -1;
-
-
-            for (int i = 1; i <= res.Columns; i++)
-            {
-                string tcolname = res.get_ColumnName(i);
-                if (tcolname.ToUpper().Trim() == "SPID")
-                    tSPIDIndex = i;
-                else if (tcolname.ToUpper().Trim() == "DBNAME")
-                    tDBnameIndex = i;
-
-                if (tSPIDIndex != -1 && tDBnameIndex != -1)
-                {
-                    break;
-                }
-            }//end for i
-
-            // This disconnects sessions the same way Restore() does, for the same reason.
-            for (int i = 1; i <= res.Rows; i++)
-            {
-                int spid = res.GetColumnLong(i, tSPIDIndex);
-                string dbname = res.GetColumnString(i, tDBnameIndex);
-
-                if (dbname.ToUpper() == databaseName.ToUpper())
-                    server.KillProcess(spid);
-            }
             try
             {
+                SQLDMO.QueryResults res = server.EnumProcesses(-1);
+
+                int tSPIDIndex = -1;
+                int tDBnameIndex = -1;
+
+
+                for (int i = 1; i <= res.Columns; i++)
+                {
+                    string tcolname = res.get_ColumnName(i);
+                    if (tcolname.ToUpper().Trim() == "SPID")
+                        tSPIDIndex = i;
+                    else if (tcolname.ToUpper().Trim() == "DBNAME")
+                        tDBnameIndex = i;
+
+                    if (tSPIDIndex != -1 && tDBnameIndex != -1)
+                    {
+                        break;
+                    }
+                }//end for i
+
+                // This disconnects sessions the same way Restore() does, for the same reason.
+                for (int i = 1; i <= res.Rows; i++)
+                {
+                    int spid = res.GetColumnLong(i, tSPIDIndex);
+                    string dbname = res.GetColumnString(i, tDBnameIndex);
+
+                    if (dbname.ToUpper() == databaseName.ToUpper())
+                        server.KillProcess(spid);
+                }
                 //还原数据库
                 //循环恢复选中的备份文件
                 ListViewItem importItem;
@@ -720,7 +720,7 @@ namespace TORVEVIA.CommonComponents.XBackup
                 {
                     importItem = lstBackFiles.Items[i];
                    
-                    restore = importItem.Text.ToString().Replace(@"\", @"\\");
+                    restore = importItem.Text.ToString();
                     
                     backType = "";
                     // In file mode the files are restored in list order. Every file but the last
@@ -813,7 +813,7 @@ namespace TORVEVIA.CommonComponents.XBackup
                 All_dv = rd.LoadFileDataView(All_ds, "Type = 'D'", "");
                 for (int i = 0; i < All_dv.Count; i++)
                 {
-                    phd = All_dv[i]["physical_device_name"].ToString().Replace(@"\", @"\\");
+                    phd = All_dv[i]["physical_device_name"].ToString();
                     if (All_dv[i]["machine_name"].ToString().ToLower() == HostName && !System.IO.File.Exists(phd))
                         continue;
                     st = new State(((DateTime)All_dv[i]["backup_finish_date"]).ToString("yyyy-MM-dd HH:mm:ss") + "-" + All_dv[i]["name"].ToString(), All_dv[i]["backup_set_id"].ToString());
@@ -896,7 +896,7 @@ namespace TORVEVIA.CommonComponents.XBackup
                 All_dv = rd.LoadFileDataView(All_ds, "backup_set_id = '" + cmdBuckup.SelectedValue.ToString() + "'", "backup_finish_date");
                 if (All_dv.Count > 0)
                 {
-                    phd = All_dv[0]["physical_device_name"].ToString().Replace(@"\", @"\\");
+                    phd = All_dv[0]["physical_device_name"].ToString();
                     if (All_dv[0]["machine_name"].ToString().ToLower() == HostName && !System.IO.File.Exists(phd)) return;
                     ListViewItem newItem = new ListViewItem();
                     newItem.Text = "";
@@ -928,7 +928,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 
                         for (int i = 0; i < All_dv.Count; i++)
                         {
-                            phd = All_dv[i]["physical_device_name"].ToString().Replace(@"\", @"\\");
+                            phd = All_dv[i]["physical_device_name"].ToString();
                             if (All_dv[i]["machine_name"].ToString().ToLower() == HostName && !System.IO.File.Exists(phd))
                                 continue;
 

@@ -147,17 +147,28 @@ namespace Backend.Tests
 		}
 
 		[Fact]
-		public void AutoBackupWithoutAnIntervalOrADaySavesNothing()
+		public void ABackupThatCannotBeSetUpSaysWhyKeepsTheDialogOpenAndSavesNothing()
 		{
 			Plans.Reset("access data");
 			using (AccessBackup form = Open(true, false, false, ""))
+			{
 				Assert.Contains("在自动完全备份状态下请先选择备份时间间隔", ClickOK(form));
+				Assert.Equal(DialogResult.None, form.DialogResult);
+			}
 			using (AccessBackup form = Open(true, false, false, ""))
 			{
 				Screens.Field<RadioButton>(form, "All_PerWeek").Checked = true;
 				Screens.Field<CheckBox>(form, "All_PerWeek_7").Checked = false;
 				Assert.Contains("请确定在星期几进行备份", ClickOK(form));
+				Assert.Equal(DialogResult.None, form.DialogResult);
 			}
+			File.Delete(Plans.AccessFile);
+			using (AccessBackup form = Open(false, true, false, Screens.TempDir()))
+			{
+				Assert.Equal(new[] { "指定的ACCESS数据库文件不存在！" }, ClickOK(form));
+				Assert.Equal(DialogResult.None, form.DialogResult);
+			}
+			Plans.Reset("access data");
 
 			Assert.Empty(Plans.Tasks());
 			Assert.False(Directory.Exists(Plans.TaskFolder) && Directory.GetFiles(Plans.TaskFolder).Length > 0);

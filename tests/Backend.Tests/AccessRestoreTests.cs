@@ -107,6 +107,9 @@ namespace Backend.Tests
 			Plans.Reset("embedded version");
 			ManualBackup(null);
 			File.WriteAllText(Plans.AccessFile, "a longer later version");
+			// A longer temporary copy left by an earlier restore that failed, where the panel writes it.
+			string left = AppDomain.CurrentDomain.BaseDirectory + "iQSDBtmp.mdb";
+			File.WriteAllText(left, "a longer copy left behind");
 
 			using (AccessRestoreDataBase panel = Open())
 			{
@@ -114,6 +117,7 @@ namespace Backend.Tests
 				Click(panel, "buttonOK_Click");
 			}
 			Assert.Equal("embedded version", File.ReadAllText(Plans.AccessFile));
+			Assert.False(File.Exists(left));
 		}
 
 		[Fact]
@@ -216,12 +220,17 @@ namespace Backend.Tests
 		{
 			Plans.Reset("access data");
 			WeeklyPlan(Screens.TempDir());
+			ManualBackup(null);
 			File.Delete(Path.Combine(Plans.TaskFolder, "iQSDBTaskOfWeek_1.xml"));
 
 			using (AccessRestoreDataBase panel = Open())
 			{
 				Assert.Empty(PlanList(panel).Items);
 				Click(panel, "btnInit_Click");
+				// The record listed before is still the one that a delete takes out of the plan file.
+				Records(panel).Items[0].Checked = true;
+				Assert.Empty(Click(panel, "btnDel_Click").Where(t => t.Contains("失败")));
+				Assert.Empty(Plans.Load().SelectNodes("//BackupFile"));
 				Click(panel, "btnFresh_Click");
 				Assert.Single(PlanList(panel).Items);
 			}

@@ -287,8 +287,8 @@ namespace Backend.Tests
 
 		[Theory]
 		[InlineData(-1, 0, "0")]
-		[InlineData(-1, 2, "1")]
-		[InlineData(-1, 1, "2")]
+		[InlineData(-1, 1, "1")]
+		[InlineData(-1, 2, "2")]
 		[InlineData(1, 0, "3")]
 		[InlineData(1, 1, "4")]
 		[InlineData(1, 2, "5")]

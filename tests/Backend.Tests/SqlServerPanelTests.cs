@@ -36,7 +36,7 @@ namespace Backend.Tests
 				Assert.Equal(new[] { "请选择要还原的备份文件！" }, Screens.Answering(DialogResult.OK, delegate { Screens.Click(panel, "btnOK_Click"); }));
 				files.Items.Add("/backup/a.bak");
 				files.Items.Add("/backup/x.bak");
-				files.Items.Add("/backup/b.trn");
+				files.Items.Add(@"\\server\backup\b.trn");
 				IntPtr handle = files.Handle;
 				files.Items[1].Selected = true;
 				Screens.Click(panel, "btnDel_Click");
@@ -51,7 +51,7 @@ namespace Backend.Tests
 			string[] restores = log.Where(l => l.Contains("restore ")).ToArray();
 			Assert.Equal(2, restores.Length);
 			Assert.EndsWith("use master restore log [telnoto_iQS] from disk  = '/backup/a.bak'  with norecovery", restores[0]);
-			Assert.EndsWith("use master restore log [telnoto_iQS] from disk  = '/backup/b.trn'  with recovery", restores[1]);
+			Assert.EndsWith(@"use master restore log [telnoto_iQS] from disk  = '\\server\backup\b.trn'  with recovery", restores[1]);
 		}
 
 		[Fact]

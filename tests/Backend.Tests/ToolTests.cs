@@ -155,7 +155,7 @@ namespace Backend.Tests
 			using (MySqlDataReader row = new MySqlCommand("select ParaValue, UpdateTime, Enabled from T_Base_SysPara where ParaName='BackupTest'", conn).ExecuteReader())
 			{
 				Assert.True(row.Read());
-				Assert.Equal("it,s； here", row.GetString(0));
+				Assert.Equal("it's； here", row.GetString(0));
 				Assert.Equal(new DateTime(2026, 3, 4, 5, 6, 7), row.GetDateTime(1));
 				Assert.False(row.GetBoolean(2));
 			}
