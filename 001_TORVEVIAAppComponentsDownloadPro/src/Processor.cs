@@ -321,9 +321,6 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 			{
 				throw ex;
 			}
-			finally
-			{
-			}
 		}
 		static void SetParam(OleDbCommand command,object paramValue,DbType dbType)
 		{
@@ -443,7 +440,6 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 			OleDbCommand cmd=connection.CreateCommand();
 			// Only the first ComposeBatch node is used.
 			XmlNode node=nodes[0];
-			ArrayList al=new ArrayList();
 			string strTechRegCode=GetEntProductFieldInfo(node,"TechRegCode");
 			string strComposeBatchID=GetEntProductFieldInfo(node,"ComposeBatchNo");
 
@@ -592,7 +588,6 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 			if(entproductnfos.Count==0)
 			{
 				//刷新产品表信息
-				ArrayList entproductnfo2s=new ArrayList();
 				while(entproductnfos.Count==0)
 					entproductnfos=ORMapping.ORMappingGoatUtil.find("SELECT FROM TORVEVIA.BusinessRule.CommonData.EntProduct where EnterpriseCode=? and ProductCiqCode=? and ProductHSCode=?",listInfo,1);
 			   
@@ -717,10 +712,10 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 			string  strDllFile=ORMapping.Utils.AppConfigurationSettings.BaseDirectory+"Heroic.TempAnalyse.NineTowns2.dll";
 			if(!File.Exists(strDllFile))
 				throw new Exception("不存在木质包装处理模块,无法处理除害处理申请审核回执");
-			Assembly Ass=null;
+			Assembly assembly=null;
 			try
 			{
-				Ass=Assembly.LoadFrom(strDllFile);
+				assembly=Assembly.LoadFrom(strDllFile);
 			}
 			catch(Exception ex)
 			{
@@ -729,23 +724,23 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 			object obj;
 			try
 			{
-				obj=Ass.CreateInstance("Heroic.TempAnalyse.NineTowns2.Frameworks.InterfaceMP1.lwq.IMessagePumpCb_1");
+				obj=assembly.CreateInstance("Heroic.TempAnalyse.NineTowns2.Frameworks.InterfaceMP1.lwq.IMessagePumpCb_1");
 			}
 			catch(Exception ex)
 			{
 				throw new Exception("生成木质包装处理对象时错误,"+ex.ToString());
 			}
-			Type type=Ass.GetType("Heroic.TempAnalyse.NineTowns2.Frameworks.InterfaceMP1.lwq.IMessagePumpCb_1");
-			MethodInfo Mi=type.GetMethod(strMethodName);
+			Type type=assembly.GetType("Heroic.TempAnalyse.NineTowns2.Frameworks.InterfaceMP1.lwq.IMessagePumpCb_1");
+			MethodInfo method=type.GetMethod(strMethodName);
 
-			if(Mi==null)
+			if(method==null)
 				throw new Exception("木质包装处理模块中不存在"+strMethodName+"方法");
 
 			try
 			{
 				// Only the document is passed. The module does its own storage outside this
 				// connection's transaction.
-				Mi.Invoke(obj,new object[]{xmlDoc});            // 调用方法
+				method.Invoke(obj,new object[]{xmlDoc});            // 调用方法
 			}
 			catch(Exception ex)
 			{
@@ -761,23 +756,22 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 			cmd.Transaction=transaction;
 			string strSql1="update T_P_ComposeBatchDetail set Status=?,ReDeclareNo=?,ReComposeReason=?,ReComposeTime=?,ReComposeUser=?";
 			string strSql2=" where EnterpriseCode=? and ComposeBatchID=? and ComposeNO=? and Status<>?";
-			string strdeclearno,strmappingDeclearno,strComposeBatchID,strReComposeBatchReason,strUser,strtechRegCode;
+			string strdeclearno,strComposeNo,strReComposeBatchReason,strUser,strtechRegCode;
 			string[] strOldcomposeno=null;
-			DateTime strdate=DateTime.MinValue;
+			DateTime dtOperate=DateTime.MinValue;
 			XmlNodeList nodes=xmlDoc.SelectNodes("ES/ReComposeBatchCommand");
-			XmlNode node=null;
 			foreach(XmlNode item in nodes)
 			{
 				try
 				{
 					strdeclearno=item.SelectSingleNode("DeclearNo").InnerText;
-					strComposeBatchID=item.SelectSingleNode("ComposeBatchNo").InnerText;
+					strComposeNo=item.SelectSingleNode("ComposeBatchNo").InnerText;
 					// ComposeBatchNo must contain ':'. The part before the first ':' is the batch
 					// id, and the full value is the ComposeNO. For example, B01:3 updates detail
 					// B01:3 of batch B01.
-					strOldcomposeno=strComposeBatchID.Split(':');
+					strOldcomposeno=strComposeNo.Split(':');
 					if(strOldcomposeno==null || strOldcomposeno.Length<=1)
-						throw new XRMappingException("报文格式错误,货物序号(ComposeBatchNo)不正确"+strComposeBatchID);
+						throw new XRMappingException("报文格式错误,货物序号(ComposeBatchNo)不正确"+strComposeNo);
 					strtechRegCode=item.SelectSingleNode("TechRegCode").InnerText;
 					strReComposeBatchReason=item.SelectSingleNode("ReComposeBatchReason").InnerText;
 					strUser=item.SelectSingleNode("OperateUserName").InnerText;
@@ -789,7 +783,7 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 				}
 				try
 				{
-					strdate=DateTime.Parse(item.SelectSingleNode("OperateTime").InnerText);
+					dtOperate=DateTime.Parse(item.SelectSingleNode("OperateTime").InnerText);
 				}
 				catch(NullReferenceException)
 				{
@@ -801,25 +795,25 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 				}
 				// These parameters bind in the order of the ? marks in strSql1 then strSql2.
 				// Status is set to 1 only where it is not already 1.
-				SetParam(cmd,(int)1,DbType.Int32);
+				SetParam(cmd,1,DbType.Int32);
 				SetParam(cmd,strdeclearno,DbType.String);
 				SetParam(cmd,strReComposeBatchReason,DbType.String);
-				SetParam(cmd,strdate,DbType.DateTime);
+				SetParam(cmd,dtOperate,DbType.DateTime);
 				SetParam(cmd,strUser,DbType.String);
 				SetParam(cmd,strtechRegCode,DbType.String);
 				SetParam(cmd,strOldcomposeno[0],DbType.String);
-				SetParam(cmd,strComposeBatchID,DbType.String);
-				SetParam(cmd,(int)1,DbType.Int32);
+				SetParam(cmd,strComposeNo,DbType.String);
+				SetParam(cmd,1,DbType.Int32);
 				cmd.ExecuteNonQuery();
 				// The command is reused for the batch update, so the detail parameters must be
 				// cleared first.
 				cmd.Parameters.Clear();
 				string strBatchSql1="update T_P_ComposeBatch set Status=?";
 				string strBatchSql2=" where EnterpriseCode=? and ComposeBatchID=? and Status<>?";
-				SetParam(cmd,(int)1,DbType.Int32);
+				SetParam(cmd,1,DbType.Int32);
 				SetParam(cmd,strtechRegCode,DbType.String);
 				SetParam(cmd,strOldcomposeno[0],DbType.String);
-				SetParam(cmd,(int)1,DbType.Int32);
+				SetParam(cmd,1,DbType.Int32);
 				cmd.CommandText=strBatchSql1+strBatchSql2;
     
 				cmd.ExecuteNonQuery();
@@ -850,8 +844,7 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 			// element stays empty.
 			foreach(XmlNode item in nodelist)
 			{
-				string strTmp=item.SelectSingleNode("ComposeBatchNo").InnerText;
-				composebatchids=strTmp.Split(':');
+				composebatchids=item.SelectSingleNode("ComposeBatchNo").InnerText.Split(':');
 				nodecomposebatch.InnerText=composebatchids[0];
 				break;
 			}
@@ -879,16 +872,15 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 						throw new XRMappingException("报文中的生产批(批号:"+item.SelectSingleNode("ProductBatchNo").InnerText+")不存在");
 
 					//切割组批ID
-					string strTmp=item.SelectSingleNode("ComposeBatchNo").InnerText;
-					composebatchids=strTmp.Split(':');
+					composebatchids=item.SelectSingleNode("ComposeBatchNo").InnerText.Split(':');
 					storageadjust.ExportComposeBatchID=composebatchids[0];
         
-					OleDbCommand cmd2=transaction.Connection.CreateCommand();
-					cmd2.Transaction=transaction;
-					cmd2.CommandText="select CountByQuantity,RatioToHSUnitWeight,RatioToHSUnitQuantity from T_Base_EntProduct where EnterpriseCode=? and EntProductId=?";
-					SetParam(cmd2,(string)pb.EnterpriseCode,DbType.String);
-					SetParam(cmd2,(string)pb.EntProductId,DbType.String);
-					OleDbDataReader dr=cmd2.ExecuteReader();
+					OleDbCommand cmd=transaction.Connection.CreateCommand();
+					cmd.Transaction=transaction;
+					cmd.CommandText="select CountByQuantity,RatioToHSUnitWeight,RatioToHSUnitQuantity from T_Base_EntProduct where EnterpriseCode=? and EntProductId=?";
+					SetParam(cmd,pb.EnterpriseCode,DbType.String);
+					SetParam(cmd,pb.EntProductId,DbType.String);
+					OleDbDataReader dr=cmd.ExecuteReader();
 					double ratio;
 					try
 					{
@@ -920,8 +912,7 @@ namespace TORVEVIA.AppComponents.DownloadProcess
 					storageadjust.ProductBatchID=item.SelectSingleNode("ProductBatchNo").InnerText;
 					storageadjust.OperateTime=DateTime.Now;
 					storageadjust.OtherOutputReason="";
-					decimal amount=decimal.Parse(item.SelectSingleNode("PassAmount").InnerText);
-					storageadjust.CIQPassedQuantity=amount;
+					storageadjust.CIQPassedQuantity=decimal.Parse(item.SelectSingleNode("PassAmount").InnerText);
 					// PassAmount takes priority. PassWeight is parsed only when PassAmount is
 					// zero, and both must be decimal text.
 					if(storageadjust.CIQPassedQuantity==0)
