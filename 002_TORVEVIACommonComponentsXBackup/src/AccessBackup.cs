@@ -683,13 +683,11 @@ namespace TORVEVIA.CommonComponents.XBackup
 		{
 			// This returns the text between the first two single quotes. If either quote is
 			// missing, IndexOf gives -1 and Substring throws.
-			string aa="";
 			int i=str.IndexOf("'");
 			str=str.Remove(0,i+1);
 			i=str.IndexOf("'");
 			str=str.Substring(0,i);
-			aa=str;
-			return aa;
+			return str;
 		}
 
 		
@@ -831,8 +829,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 		{
 			
 			// The two radio buttons share a group, so after Init sets All_Auto, one of them is
-			// normally checked. This check covers the case where both are cleared by
-			// All_Enable_CheckedChanged.
+			// normally checked.
 			if((!All_Auto.Checked)&&(!All_Manu.Checked))
 			{
 				MessageBox.Show("在完全备份时请先确定备份方式是手工备份还是自动备份","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
@@ -857,7 +854,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 				return false;
 			}
 			if(All_Manu.Checked||All_Auto.Checked)
-				return All_Backup_Auto();
+				return All_Backup();
 			MessageBox.Show("在完全备份时请先确定备份方式是手工备份还是自动备份","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
 			return false;
 		}
@@ -875,7 +872,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 		/// 自动备份的设置
 		/// </summary>
 		/// <returns></returns>
-		private bool All_Backup_Auto()
+		private bool All_Backup()
 		{
 			long length=0;
 			DateTime time;
@@ -888,7 +885,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 			else
 				scheduler=new Scheduler(xmlPath);
 			Task task=null;
-			string Type="";
+			string taskType="";
 			try
 			{
 				// The new Task element is appended to the loaded plan document up front. It is
@@ -907,7 +904,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 				xmlKind.Value="Auto";
 				xmlTask.Attributes.Append(xmlKind);
 				XmlAttribute xmlType=doc.CreateAttribute("Type");
-				xmlType.Value=Type;
+				xmlType.Value=taskType;
 				xmlTask.Attributes.Append(xmlType);
 				xmlTaskList.AppendChild(xmlTask);
 				
@@ -974,7 +971,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 						xmlBeginHour.InnerText=time.Hour.ToString();
 						xmlBeginMinute.InnerText=time.Minute.ToString();
 						task.Comment="iQS数据库每天备份计划";
-						Type="RunDaily";
+						taskType="RunDaily";
 						#endregion
 					}
 					if(All_PerWeek.Checked==true)
@@ -984,22 +981,22 @@ namespace TORVEVIA.CommonComponents.XBackup
 						// Saturday is 64. For example, Monday plus Friday gives 2|32 = 34. The
 						// mask is used only to reject an empty selection; the triggers below are
 						// added one per checked day.
-						int p=0;
+						int dayMask=0;
 						if(All_PerWeek_1.Checked)
-							p|=2;
+							dayMask|=(int)DaysOfTheWeek.Monday;
 						if(All_PerWeek_2.Checked)
-							p|=4;
+							dayMask|=(int)DaysOfTheWeek.Tuesday;
 						if(All_PerWeek_3.Checked)
-							p|=8;
+							dayMask|=(int)DaysOfTheWeek.Wednesday;
 						if(All_PerWeek_4.Checked)
-							p|=16;
+							dayMask|=(int)DaysOfTheWeek.Thursday;
 						if(All_PerWeek_5.Checked)
-							p|=32;
+							dayMask|=(int)DaysOfTheWeek.Friday;
 						if(All_PerWeek_6.Checked)
-							p|=64;
+							dayMask|=(int)DaysOfTheWeek.Saturday;
 						if(All_PerWeek_7.Checked)
-							p|=1;
-						if(p==0)
+							dayMask|=(int)DaysOfTheWeek.Sunday;
+						if(dayMask==0)
 						{
 							MessageBox.Show("请确定在星期几进行备份","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
 							return false;
@@ -1049,7 +1046,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 								task.Triggers.Add(new WeeklyTrigger((short)time.Hour,(short)time.Minute,DaysOfTheWeek.Sunday));
 							}
 							task.Comment="iQS数据库周备份计划";
-							Type="RunWeekly";
+							taskType="RunWeekly";
 						}
 						#endregion
 					}
@@ -1063,10 +1060,10 @@ namespace TORVEVIA.CommonComponents.XBackup
 						// This builds a one-element array holding the chosen day of the month, 1
 						// to 31. Last-day handling does not reach here, because
 						// All_PerMonth_LastDay is never created or shown.
-						int[] months=new int[]{Convert.ToInt32(All_PerMonth_Day.Value)};
-						task.Triggers.Add(new MonthlyTrigger((short)time.Hour,(short)time.Minute,months));
+						int[] daysOfMonth=new int[]{Convert.ToInt32(All_PerMonth_Day.Value)};
+						task.Triggers.Add(new MonthlyTrigger((short)time.Hour,(short)time.Minute,daysOfMonth));
 						task.Comment="iQS数据库月备份计划";
-						Type="RunMonthly";
+						taskType="RunMonthly";
 						xmlBeginDay.InnerText=this.All_PerMonth_Day.Value.ToString();
 						#endregion
 					}
@@ -1125,12 +1122,12 @@ namespace TORVEVIA.CommonComponents.XBackup
 					if(xmlTargetType.InnerText.Trim().ToLower()=="file")
 					{
 						// This takes the last character of the trimmed length from the untrimmed
-						// text. With trailing spaces it reads a space rather than the final path
-						// character, so a separator is appended anyway.
-						string ste=xmlTargetPath.InnerText.Substring(xmlTargetPath.InnerText.Trim().Length-1,1);
+						// text. With leading spaces it reads an earlier character rather than the final
+						// path character, so a separator is appended anyway.
+						string lastChar=xmlTargetPath.InnerText.Substring(xmlTargetPath.InnerText.Trim().Length-1,1);
 						string path=xmlTargetPath.InnerText.Trim();
-						string File=file.Name;
-						if(ste!="\\"&&ste!="/")
+						string fileName=file.Name;
+						if(lastChar!="\\"&&lastChar!="/")
 							path=xmlTargetPath.InnerText.Trim()+@"\";
 						if(xmlTargetFile.InnerText.Trim().ToLower()=="auto")
 						{
@@ -1138,15 +1135,15 @@ namespace TORVEVIA.CommonComponents.XBackup
 							// "Manu_2020-01-05_1_db.mdb" exists, so "Manu_2020-01-05_2_db.mdb" is
 							// used.
 							int i=1;
-							string sss="Manu_"+DateTime.Now.ToString("yyyy-MM-dd")+"_";
-							while(System.IO.File.Exists(path+sss+i.ToString()+"_"+File))
+							string prefix="Manu_"+DateTime.Now.ToString("yyyy-MM-dd")+"_";
+							while(System.IO.File.Exists(path+prefix+i.ToString()+"_"+fileName))
 							{
 								i++;
 							}
-							File=sss+i.ToString()+"_"+File;
+							fileName=prefix+i.ToString()+"_"+fileName;
 						}
-						file.CopyTo(path+File,true);
-						mdbString=path+File;
+						file.CopyTo(path+fileName,true);
+						mdbString=path+fileName;
 						length=file.Length;
 					}
 					else
@@ -1159,7 +1156,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 						System.IO.File.Delete(AppConfigurationSettings.BaseDirectory+"iQSDBtmp.mdb");
 						length=mdbString.Length;
 					}
-					XmlElement blackupFile=null;
+					XmlElement backupFile=null;
 					XmlAttribute xmlTime=null;
 					// This tests TargetPath against "auto", while TargetFile is the element that
 					// holds Fix or Auto. For a file target TargetPath holds the folder, and for a
@@ -1167,19 +1164,19 @@ namespace TORVEVIA.CommonComponents.XBackup
 					// text is literally "auto"; otherwise the else branch below is used.
 					if(xmlTargetPath.InnerText.Trim().ToLower()=="auto")
 					{
-						blackupFile=doc.CreateElement("BackupFile");
-						blackupFile.InnerText=mdbString;
-						xmlBackupFiles.AppendChild(blackupFile);
+						backupFile=doc.CreateElement("BackupFile");
+						backupFile.InnerText=mdbString;
+						xmlBackupFiles.AppendChild(backupFile);
 						
 						xmlTime=doc.CreateAttribute("time");
 						xmlTime.Value=DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-						blackupFile.Attributes.Append(xmlTime);
+						backupFile.Attributes.Append(xmlTime);
 						xmlTime=doc.CreateAttribute("Version");
 						xmlTime.Value=objRestoreAccess.GetVersion();
-						blackupFile.Attributes.Append(xmlTime);
+						backupFile.Attributes.Append(xmlTime);
 						xmlKind=doc.CreateAttribute("Size");
 						xmlKind.Value=length.ToString();
-						blackupFile.Attributes.Append(xmlKind);
+						backupFile.Attributes.Append(xmlKind);
 					}
 					else
 					{
@@ -1188,36 +1185,36 @@ namespace TORVEVIA.CommonComponents.XBackup
 						XmlNodeList files=xmlBackupFiles.SelectNodes("BackupFile");
 						if(files.Count>0)
 						{
-							blackupFile=(XmlElement)files[0];
-							blackupFile.InnerText=mdbString;							
-							xmlTime=blackupFile.Attributes["time"];
+							backupFile=(XmlElement)files[0];
+							backupFile.InnerText=mdbString;							
+							xmlTime=backupFile.Attributes["time"];
 							xmlTime.Value=DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-							xmlTime=blackupFile.Attributes["Version"];
+							xmlTime=backupFile.Attributes["Version"];
 							xmlTime.Value=objRestoreAccess.GetVersion();
-							xmlKind=blackupFile.Attributes["Size"];
+							xmlKind=backupFile.Attributes["Size"];
 							xmlKind.Value=length.ToString();
 						}
 						else
 						{
-							blackupFile=doc.CreateElement("BackupFile");
-							blackupFile.InnerText=mdbString;
-							xmlBackupFiles.AppendChild(blackupFile);
+							backupFile=doc.CreateElement("BackupFile");
+							backupFile.InnerText=mdbString;
+							xmlBackupFiles.AppendChild(backupFile);
 							
 							xmlTime=doc.CreateAttribute("time");
 							xmlTime.Value=DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-							blackupFile.Attributes.Append(xmlTime);
+							backupFile.Attributes.Append(xmlTime);
 							xmlTime=doc.CreateAttribute("Version");
 							xmlTime.Value=objRestoreAccess.GetVersion();
-							blackupFile.Attributes.Append(xmlTime);
+							backupFile.Attributes.Append(xmlTime);
 							xmlKind=doc.CreateAttribute("Size");
 							xmlKind.Value=length.ToString();
-							blackupFile.Attributes.Append(xmlKind);
+							backupFile.Attributes.Append(xmlKind);
 						}
 					}
 				}				
-				// Type is assigned inside the period branches, so the attribute must be set again
+				// taskType is assigned inside the period branches, so the attribute must be set again
 				// here. The value given when the attribute was created was still empty.
-				xmlType.Value=Type;
+				xmlType.Value=taskType;
 
 				// Both the scheduled and manual paths save the plan file. A manual run records
 				// Kind "Manu" and the fixed name "iQSDBBByManu".
@@ -1254,12 +1251,12 @@ namespace TORVEVIA.CommonComponents.XBackup
 		private byte[] GetFile(string file)
 		{
 			FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read); 
-			byte[] aa=new byte[fs.Length];
-			fs.Read(aa,0,aa.Length);
+			byte[] data=new byte[fs.Length];
+			fs.Read(data,0,data.Length);
 			fs.Close();
 			// The whole file is read in one call and then compressed. The result is returned as
 			// zipped bytes, not the raw file.
-			return objRestoreAccess.ZipData(aa);
+			return objRestoreAccess.ZipData(data);
 		}
 		/// <summary>
 		/// 完全备份选中备份位置文本框
@@ -1391,14 +1388,12 @@ namespace TORVEVIA.CommonComponents.XBackup
 		{
 			// Both radio handlers toggle pn_file, so the file name and location panel is editable
 			// only for a file target.
-			bool b=((RadioButton) sender).Checked;
-			pn_file.Enabled=!b;
+			pn_file.Enabled=!((RadioButton) sender).Checked;
 		}
 
 		private void rdo_File_CheckedChanged(object sender, System.EventArgs e)
 		{
-			bool b=((RadioButton) sender).Checked;
-			pn_file.Enabled=b;
+			pn_file.Enabled=((RadioButton) sender).Checked;
 		}
 		/// <summary>
 		/// 获取操作系统版本
