@@ -463,9 +463,9 @@ namespace TORVEVIA.CommonComponents.XBackup
 			// The platform stub and server instance id are read from AppDomain data that the host
 			// must set before this form loads; if either is missing the cast or call fails during
 			// Load.
-			IPlatformClient ES5Repository = ( IPlatformClient ) app.GetData( "stub" ) ;  
+			IPlatformClient stub = ( IPlatformClient ) app.GetData( "stub" ) ;  
 			string svrInstanceID = ( string ) app.GetData( "svrInstanceID" ) ;
-			IDBInfo dbinfo = ((IPlatform)ES5Repository).getDBInfo(svrInstanceID);
+			IDBInfo dbinfo = ((IPlatform)stub).getDBInfo(svrInstanceID);
 			iDBType= 0; //数据库类型
 			// Only the SqlClient provider switches the tool to server mode and loads the
 			// connection details; every other provider is treated as Access.
@@ -498,7 +498,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 		{
 			folderBrowserDialog1.SelectedPath = this.txttarget.Text;
 			if(folderBrowserDialog1.ShowDialog() == DialogResult.OK)			
-				txttarget.Text = folderBrowserDialog1.SelectedPath.ToString();
+				txttarget.Text = folderBrowserDialog1.SelectedPath;
 		}
 		//数据库操作类
 		#region//数据库操作类
@@ -695,28 +695,28 @@ namespace TORVEVIA.CommonComponents.XBackup
                     // OutputData.txt in the base directory lists the tables to export, separated
                     // by semicolons; its entries are placed into "select * from" and "insert into"
                     // unquoted.
-                    string[] TableName = strData.Split(';');	
+                    string[] tableNames = strData.Split(';');	
 					if(this.iDBType == 1)//SQL类型
 					{
-						if(TableName.Length>0)
+						if(tableNames.Length>0)
 						{
-							for(int i=0;i<TableName.Length ; i++)
+							for(int i=0;i<tableNames.Length ; i++)
 							{
-								if(TableName[i]==null||TableName[i].Trim()=="")continue;			
-								this.WriteSql_SqlServer(TableName[i],dbConn,myStreamWriter);	
-								Step("",i*100/TableName.Length);
+								if(tableNames[i]==null||tableNames[i].Trim()=="")continue;			
+								this.WriteSql_SqlServer(tableNames[i],dbConn,myStreamWriter);	
+								Step("",i*100/tableNames.Length);
 							}
 						}
 					}
 					if(this.iDBType == 0)//ACCESS类型 存储为SQL文本
 					{
-						if(TableName.Length>0)
+						if(tableNames.Length>0)
 						{
-							for(int i=0;i<TableName.Length; i++)
+							for(int i=0;i<tableNames.Length; i++)
 							{
-								if(TableName[i]==null||TableName[i].Trim()=="")continue;										
-								WriteSql_Access(TableName[i],dbConn,myStreamWriter);	
-								Step("",i*100/TableName.Length);
+								if(tableNames[i]==null||tableNames[i].Trim()=="")continue;										
+								WriteSql_Access(tableNames[i],dbConn,myStreamWriter);	
+								Step("",i*100/tableNames.Length);
 							}
 						}
 					}
@@ -772,7 +772,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 				//得到conSql第一部分:insert into Table(),去掉第一部分:最不要的会多/的符号
 				header = "insert into "+TableName+"(";
 				for( int i=0;i<myDataSet.Tables[0].Columns.Count;i++)
-					header = header+"["+myDataSet.Tables[0].Columns[i].ColumnName.ToString()+"],";
+					header = header+"["+myDataSet.Tables[0].Columns[i].ColumnName+"],";
 				// Drops the trailing comma left by the column loop. A table with no columns would
 				// instead cut the '(' and yield a malformed header.
 				header = header.Substring(0,header.Length-1);
@@ -850,7 +850,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 									// The text of the value is compared upper-cased with "TRUE"
 									// and written as 1 or 0, since the target column takes numbers
 									// rather than True/False.
-									string xx = myDataSet.Tables[0].Rows[j][k].ToString().ToUpper();//Access中的Boolen型的"True"或"False"//"TRUE"
+									string boolText = myDataSet.Tables[0].Rows[j][k].ToString().ToUpper();//Access中的Boolen型的"True"或"False"//"TRUE"
 									if(myDataSet.Tables[0].Rows[j][k].Equals(System.DBNull.Value))
 										content +="null,";
 									else
@@ -858,7 +858,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 										if(myDataSet.Tables[0].Rows[j][k].Equals(""))
 											content += "'',";
 										int i;										
-										if(xx.Equals("TRUE"))
+										if(boolText.Equals("TRUE"))
 											i=1;
 										else
 											i=0;
@@ -890,7 +890,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 			}
 			catch(Exception ex)
 			{
-				throw new Exception("错误:"+ex.Message.ToString()+"\r\n详细出错语句："+errsql);
+				throw new Exception("错误:"+ex.Message+"\r\n详细出错语句："+errsql);
 			}
 		}
 
@@ -911,7 +911,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 				//得到conSql第一部分:insert into Table(),去掉第一部分:最不要的会多/的符号
 				header = "insert into "+TableName+"(";
 				for( int i=0;i<myDataSet.Tables[0].Columns.Count;i++)
-					header = header+"["+myDataSet.Tables[0].Columns[i].ColumnName.ToString()+"],";
+					header = header+"["+myDataSet.Tables[0].Columns[i].ColumnName+"],";
 				header = header.Substring(0,header.Length-1);
 				header+=") values(";
 
@@ -1005,7 +1005,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 			}
 			catch(Exception ex)
 			{
-				throw new Exception("错误:"+ex.Message.ToString()+"\r\n详细出错语句："+errsql);
+				throw new Exception("错误:"+ex.Message+"\r\n详细出错语句："+errsql);
 			}
 		}	
 
@@ -1017,8 +1017,8 @@ namespace TORVEVIA.CommonComponents.XBackup
             // The live Access file is located relative to the parent of the startup folder, not
             // the startup folder itself, so moving the executable one level changes which database
             // is backed up.
-            string fileName1 = string.Format(@"{0}\iCSP_SM\_DataBase\telnoto\iQS\telnoto_iQS.mdb", fulldirString);
-			System.IO.FileInfo srcFile = new System.IO.FileInfo(fileName1);
+            string srcFileName = string.Format(@"{0}\iCSP_SM\_DataBase\telnoto\iQS\telnoto_iQS.mdb", fulldirString);
+			System.IO.FileInfo srcFile = new System.IO.FileInfo(srcFileName);
 			if(!srcFile.Exists)
 				throw new Exception("指定的ACCESS数据库文件不存在！");
 
@@ -1048,14 +1048,14 @@ namespace TORVEVIA.CommonComponents.XBackup
 			{
 				//开始备份数据库
 				this.Step("",60);
-				string str;
+				string lastChar;
 				// Reads the last character of the target path so a separator is added only when
 				// missing; for example "c:\bak" becomes "c:\bak\" and "c:\" stays as is. An empty
 				// target box makes Substring throw, which surfaces through the catch below as a
 				// backup failure.
-				str = this.txttarget.Text.Substring(this.txttarget.Text.Length-1,1);
+				lastChar = this.txttarget.Text.Substring(this.txttarget.Text.Length-1,1);
 				string desFileName = this.txttarget.Text;
-				if(str != @"\" && str != "/")
+				if(lastChar != @"\" && lastChar != "/")
 					desFileName = this.txttarget.Text+@"\";
 				
 				// The copy keeps the source file name and overwrites an existing backup of the
