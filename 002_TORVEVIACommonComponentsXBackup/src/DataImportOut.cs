@@ -313,13 +313,13 @@ namespace TORVEVIA.CommonComponents.XBackup
 				{
 					string sFileName = System.DateTime.Now.ToString("yyMMddHHmmss");
 					if (this.folderBrowserDialog1.SelectedPath.EndsWith(@"\"))
-						this.txtsource.Text = this.folderBrowserDialog1.SelectedPath.ToString() + sFileName + ".qbf";
+						this.txtsource.Text = this.folderBrowserDialog1.SelectedPath + sFileName + ".qbf";
 					else
-						this.txtsource.Text = this.folderBrowserDialog1.SelectedPath.ToString() + @"\" + sFileName + ".qbf";
+						this.txtsource.Text = this.folderBrowserDialog1.SelectedPath + @"\" + sFileName + ".qbf";
 				}
 			}
 		}
-		private void DateInput()
+		private void DataInput()
 		{
 			FileInfo f = new FileInfo(this.txtsource.Text);
 			if(!f.Exists)
@@ -408,7 +408,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 			}
 		}
 
-		private bool IsPBF(string text)
+		private bool IsQBF(string text)
 		{
 			bool ret = false;
 			if (text.Length>4 && text.Substring(text.Length-4,4).Equals(".qbf")) 
@@ -416,9 +416,9 @@ namespace TORVEVIA.CommonComponents.XBackup
 
 			return ret;
 		}
-		private void DateOutput()
+		private void DataOutput()
 		{
-			if (!IsPBF(this.txtsource.Text.Trim()))
+			if (!IsQBF(this.txtsource.Text.Trim()))
 			{
 				this.txtsource.Focus();
 				throw new Exception("指定的数据源文件错误！");
@@ -459,38 +459,38 @@ namespace TORVEVIA.CommonComponents.XBackup
 					str = streamReader.ReadToEnd();
 
 					datacount =0;
-					string[] Sql = str.Split(';');
+					string[] tableNames = str.Split(';');
 					if(this.iDBType==1)
 					{	
-						if (Sql.Length>0)
+						if (tableNames.Length>0)
 						{
-							for (int i=0;i<Sql.Length;i++)
+							for (int i=0;i<tableNames.Length;i++)
 							{
 								//防止空指针
-								if (Sql[i]==null||Sql[i].Trim().Equals(""))
+								if (tableNames[i]==null||tableNames[i].Trim().Equals(""))
 								{
 									continue; 
                                                              }
-								WriteSql_SqlServer(Sql[i],cn,streamWriter);	
-								Step("",(int)(((double)i/Sql.Length) * 100));
+								WriteSql_SqlServer(tableNames[i],cn,streamWriter);	
+								Step("",(int)(((double)i/tableNames.Length) * 100));
 							}
 						}
 					}
 					if(this.iDBType==0)
 					{
-						if (Sql.Length>0)
+						if (tableNames.Length>0)
 						{
-							for (int i=0;i<Sql.Length;i++)
+							for (int i=0;i<tableNames.Length;i++)
 							{
 								//防止空指针
-                                if (Sql[i] == null || Sql[i].Trim().Equals(""))
+                                if (tableNames[i] == null || tableNames[i].Trim().Equals(""))
 								{
 
 									continue; 
                                 }
 
-                                WriteSql_Access(Sql[i], cn, streamWriter); 
-                                Step("", (int)(((double)i / Sql.Length) * 100));
+                                WriteSql_Access(tableNames[i], cn, streamWriter); 
+                                Step("", (int)(((double)i / tableNames.Length) * 100));
                             }
                         }
                     }
@@ -540,12 +540,12 @@ namespace TORVEVIA.CommonComponents.XBackup
 
 				if (this.rdoInput.Checked)
 				{
-					DateInput();
+					DataInput();
 					MessageBox.Show("共计"+this.totalcount.ToString()+"条数据\r\n成功导入" + this.datacount.ToString()+"条数据！\r\n未成功导入" + (this.totalcount-this.datacount).ToString()+"条数据(数据已存在)", "系统提示", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
 				}
 				if (this.rdoOutput.Checked)
 				{
-					DateOutput();
+					DataOutput();
 					MessageBox.Show("成功导出" + this.datacount.ToString()+"条数据！", "系统提示", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
 				}			
 			}
@@ -595,10 +595,10 @@ namespace TORVEVIA.CommonComponents.XBackup
 			try
 			{
 				DataSet adods=new DataSet();
-				OleDbDataAdapter adocmd=new OleDbDataAdapter();
+				OleDbDataAdapter adapter=new OleDbDataAdapter();
 				string strCommand="select * from "+ TableName;
-				adocmd.SelectCommand =new OleDbCommand(strCommand,Conn);
-				adocmd.Fill(adods);
+				adapter.SelectCommand =new OleDbCommand(strCommand,Conn);
+				adapter.Fill(adods);
 
 				string strInsert="";
 				string strInsert2="";
@@ -606,7 +606,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 				
 				strInsert="insert into " +TableName+"(";
 				for(int i=0;i < adods.Tables[0].Columns.Count;i++)
-					strInsert+="["+adods.Tables[0].Columns[i].ColumnName.ToString()+"],";
+					strInsert+="["+adods.Tables[0].Columns[i].ColumnName+"],";
 				strInsert=strInsert.Substring(0, strInsert.Length -1);
 				strInsert=strInsert+ ") values(";
 				
@@ -700,7 +700,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 			}
 			catch (Exception e)
 			{
-				throw new Exception("错误:"+e.Message.ToString()+"\r\n"+"详细出错语句："+AddStr);
+				throw new Exception("错误:"+e.Message+"\r\n"+"详细出错语句："+AddStr);
 			}
 		}
 	
@@ -711,10 +711,10 @@ namespace TORVEVIA.CommonComponents.XBackup
 			try
 			{
 				DataSet adods=new DataSet();
-				OleDbDataAdapter adocmd=new OleDbDataAdapter();
+				OleDbDataAdapter adapter=new OleDbDataAdapter();
 				string strCommand="select * from "+ TableName;
-				adocmd.SelectCommand =new OleDbCommand(strCommand,Conn);
-				adocmd.Fill(adods);
+				adapter.SelectCommand =new OleDbCommand(strCommand,Conn);
+				adapter.Fill(adods);
 				
 				string strInsert="";
 				string strInsert2="";
@@ -722,7 +722,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 				
 				strInsert="insert into " +TableName+"(";
 				for(int i=0;i < adods.Tables[0].Columns.Count;i++)
-					strInsert+="["+adods.Tables[0].Columns[i].ColumnName.ToString()+"],";
+					strInsert+="["+adods.Tables[0].Columns[i].ColumnName+"],";
 				strInsert=strInsert.Substring(0, strInsert.Length -1);
 				strInsert=strInsert+ ") values(";
 				
@@ -809,7 +809,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 			}
 			catch (Exception e)
 			{
-				throw new Exception("错误:" + e.Message.ToString() + "\r\n" + "详细出错语句：" + AddStr);
+				throw new Exception("错误:" + e.Message + "\r\n" + "详细出错语句：" + AddStr);
 			}
 		}
 		#endregion

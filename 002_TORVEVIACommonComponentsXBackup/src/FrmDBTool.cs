@@ -517,7 +517,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 			}
 		}
 
-		private void DateInput()
+		private void DataInput()
 		{
 			FileInfo DataFile = new System.IO.FileInfo(this.txtsource.Text);
 			if(!DataFile.Exists)
@@ -662,7 +662,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 
 		}
 
-		private void DateOutput()
+		private void DataOutput()
 		{
 			FileInfo DataFile = new System.IO.FileInfo(this.txtsource.Text);
 			if(!DataFile.Exists)

@@ -471,13 +471,11 @@ namespace TORVEVIA.CommonComponents.XBackup
                 // Only the first checked row is looked for here. It just confirms that at least
                 // one set is chosen before asking for confirmation.
                 bool isItemChecked = false;
-                ListViewItem lvi = null;
                 foreach (ListViewItem item in lvbackups.Items)
                 {
                     if (item.Checked)
                     {
                           isItemChecked = true;
-                          lvi = item;
                           break;
                      }
                 }
@@ -501,10 +499,10 @@ namespace TORVEVIA.CommonComponents.XBackup
             // throws.
             this.Enabled = false;
             this.Cursor = Cursors.WaitCursor;
-            Wait ob = new Wait();
-            ob.Message = "数据库(" + databaseName + ") 正在恢复中，请稍侯......";
-            ob.Show();
-            ob.Refresh();
+            Wait waitForm = new Wait();
+            waitForm.Message = "数据库(" + databaseName + ") 正在恢复中，请稍侯......";
+            waitForm.Show();
+            waitForm.Refresh();
 
             try
             {
@@ -518,19 +516,19 @@ namespace TORVEVIA.CommonComponents.XBackup
                 }
                 this.Enabled = true;
                 this.Cursor = Cursors.Default;
-                ob.Close();
+                waitForm.Close();
                 MessageBox.Show(this,"恢复数据库(" + databaseName + ")成功!","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
             }
             catch(Exception ex)
             {
-                ob.Close();
+                waitForm.Close();
                 this.Enabled = true;
                 this.Cursor = Cursors.Default;
                 MessageBox.Show(this, "还原数据库(" + databaseName + ")失败：" + ex.Message, "提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             finally
             {
-                ob.Close();
+                waitForm.Close();
                 this.Cursor = Cursors.Default;
                 this.Enabled = true;
             }
@@ -553,7 +551,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 
         private void Restore()
         {
-            string backFile, backType, restore, stopsql;
+            string position, recoveryOption, backupPath, restoreSql;
             SQLDMO.SQLServerClass server = new SQLDMO.SQLServerClass();
             server.LoginSecure = false;
             server.Connect(host, "sa", password);
@@ -595,7 +593,7 @@ namespace TORVEVIA.CommonComponents.XBackup
                 //还原数据库
                 //循环恢复选中的备份文件
                 ListViewItem importItem;
-                bool selectedLog = false;
+                bool laterRowChecked = false;
                 for (int i = 0; i < lvbackups.Items.Count; i++)
                 {
                     importItem = lvbackups.Items[i];
@@ -605,18 +603,18 @@ namespace TORVEVIA.CommonComponents.XBackup
                         // cmdBuckup_SelectedIndexChanged adds columns: 1 type text, 4 physical
                         // device name, 7 Position, 8 machine_name. Adding or reordering a subitem
                         // there shifts these indexes.
-                        backFile = importItem.SubItems[7].Text.ToString();
-                        restore = importItem.SubItems[4].Text.ToString();
+                        position = importItem.SubItems[7].Text;
+                        backupPath = importItem.SubItems[4].Text;
                         // A set recorded on this machine whose file no longer exists is skipped
                         // here, matching the filter used when the list was built. Sets from other
                         // machines are restored without a local file check.
-                        if (importItem.SubItems[8].Text.ToString().ToString().ToLower() == HostName && !System.IO.File.Exists(restore))
+                        if (importItem.SubItems[8].Text.ToLower() == HostName && !System.IO.File.Exists(backupPath))
                         { 
                             continue;
                         }
-                        stopsql = "";
-                        backType = "";
-                        selectedLog = false;
+                        restoreSql = "";
+                        recoveryOption = "";
+                        laterRowChecked = false;
                         // Only the last checked row is restored WITH RECOVERY. Any checked row
                         // after this one leaves the database restoring, so later differential or
                         // log restores can still be applied.
@@ -624,38 +622,38 @@ namespace TORVEVIA.CommonComponents.XBackup
                         {
                             if (lvbackups.Items[j].Checked)
                             {
-                                selectedLog = true;
+                                laterRowChecked = true;
                                 break;
                             }
                         }
-                        if (!selectedLog)
-                            backType = "recovery";
+                        if (!laterRowChecked)
+                            recoveryOption = "recovery";
                         else
-                            backType = "norecovery";
+                            recoveryOption = "norecovery";
                         // These case labels must match the type texts written in
                         // cmdBuckup_SelectedIndexChanged exactly. An unmatched type such as "未知"
-                        // leaves stopsql empty and still sends it to the server.
+                        // leaves restoreSql empty and still sends it to the server.
                         switch (importItem.SubItems[1].Text.Trim())
                         {
                             case "完全备份":
                                 // The database name is bracket-quoted and the path is escaped by
-                                // doubling its single quotes. backFile is the backup set's
+                                // doubling its single quotes. position is the backup set's
                                 // Position and selects which set within the device to restore.
-                                stopsql = @"use master restore database " + QuoteName(databaseName) + " from disk  = '" + QuoteLiteral(restore) +
-                                    "'  with " + backType  + ", file =" + backFile + "";
+                                restoreSql = @"use master restore database " + QuoteName(databaseName) + " from disk  = '" + QuoteLiteral(backupPath) +
+                                    "'  with " + recoveryOption  + ", file =" + position + "";
                                 break;
                             case "增量备份":
-                                stopsql = @"use master restore database " + QuoteName(databaseName) + " from disk  = '" + QuoteLiteral(restore) +
-                                    "'  with " + backType  + ", file =" + backFile + "";
+                                restoreSql = @"use master restore database " + QuoteName(databaseName) + " from disk  = '" + QuoteLiteral(backupPath) +
+                                    "'  with " + recoveryOption  + ", file =" + position + "";
                                 break;
                             case "日志备份":
-                                stopsql = @"use master restore log " + QuoteName(databaseName) + " from disk  = '" + QuoteLiteral(restore) +
-                                    "'  with " + backType + ", file =" + backFile + "";
+                                restoreSql = @"use master restore log " + QuoteName(databaseName) + " from disk  = '" + QuoteLiteral(backupPath) +
+                                    "'  with " + recoveryOption + ", file =" + position + "";
                                 break;
                             default:
                                 break;
                         }
-                        server.Databases.Item("master", "sa").ExecuteWithResults(stopsql, 0);
+                        server.Databases.Item("master", "sa").ExecuteWithResults(restoreSql, 0);
                     }
                 }
 
@@ -676,7 +674,7 @@ namespace TORVEVIA.CommonComponents.XBackup
         //还原文件备份
         private void RestoreFile()
         {
-            string backFile, backType, restore;
+            string restoreSql, recoveryOption, backupPath;
             SQLDMO.SQLServerClass server = new SQLDMO.SQLServerClass();
             server.LoginSecure = false;
             server.Connect(host, "sa", password);
@@ -715,47 +713,46 @@ namespace TORVEVIA.CommonComponents.XBackup
                 //还原数据库
                 //循环恢复选中的备份文件
                 ListViewItem importItem;
-                bool selectedLog = false;
                 for (int i = 0; i < lstBackFiles.Items.Count; i++)
                 {
                     importItem = lstBackFiles.Items[i];
                    
-                    restore = importItem.Text.ToString();
+                    backupPath = importItem.Text;
                     
-                    backType = "";
+                    recoveryOption = "";
                     // In file mode the files are restored in list order. Every file but the last
                     // uses NORECOVERY, and only the last follows the recovery option the user
                     // chose. The chosen restore type applies to every file in the list.
                     if (i == lstBackFiles.Items.Count - 1)	//是最后一选择
                     {	//是最后一个要恢复的文件
                         if (rdoRecovery1.Checked)
-                            backType = "recovery";
+                            recoveryOption = "recovery";
                         else
-                            backType = "norecovery";
+                            recoveryOption = "norecovery";
                     }
                     else
                     {	//不是最后一个要恢复的文件,
-                        backType = "norecovery";
+                        recoveryOption = "norecovery";
                     }
 
-                    backFile = "";
+                    restoreSql = "";
                     if (rdoBackupType1.Checked)
                     {	//完全恢复
-                        backFile = @"use master restore database " + QuoteName(databaseName) + " from disk  = '" + QuoteLiteral(restore) +
-                            "'  with " + backType  + "";
+                        restoreSql = @"use master restore database " + QuoteName(databaseName) + " from disk  = '" + QuoteLiteral(backupPath) +
+                            "'  with " + recoveryOption  + "";
                     }
                     if (rdoBackupType2.Checked)
                     {	//差异备份恢复
-                        backFile = @"use master restore database " + QuoteName(databaseName) + " from disk  = '" + QuoteLiteral(restore) +
-                            "'  with " + backType + "";
+                        restoreSql = @"use master restore database " + QuoteName(databaseName) + " from disk  = '" + QuoteLiteral(backupPath) +
+                            "'  with " + recoveryOption + "";
                     }
                     if (rdoBackupType3.Checked)
                     {	//事务日志恢复
-                        backFile = @"use master restore log " + QuoteName(databaseName) + " from disk  = '" + QuoteLiteral(restore) +
-                            "'  with " + backType + "";
+                        restoreSql = @"use master restore log " + QuoteName(databaseName) + " from disk  = '" + QuoteLiteral(backupPath) +
+                            "'  with " + recoveryOption + "";
                     }
 
-                    server.Databases.Item("master", "sa").ExecuteWithResults(backFile, 0);
+                    server.Databases.Item("master", "sa").ExecuteWithResults(restoreSql, 0);
                 }
 
 
@@ -798,12 +795,11 @@ namespace TORVEVIA.CommonComponents.XBackup
             // selected.
             cmdBuckup.SelectedIndexChanged -= new EventHandler(cmdBuckup_SelectedIndexChanged);
 
-            string dbName = databaseName + "备份";
             All_ds = new System.Data.DataSet();
             RestoreAccess dm = new RestoreAccess();
             All_ds.Merge(dm.DataSetLoad("backupset", @"select backup_set_id,backupmediafamily.physical_device_name,backup_start_date,backup_finish_date,position,backup_size,Type,server_name,machine_name,first_lsn,last_lsn,checkpoint_lsn,database_backup_lsn,name,database_creation_date from backupset left join backupmediafamily on backupset.media_set_id = backupmediafamily.media_set_id   where [database_name] = '" + QuoteLiteral(databaseName) + "' ", host, password));
             
-            ArrayList cmd = new ArrayList();
+            ArrayList backupSets = new ArrayList();
             State st;
             string phd = "";
             if (All_ds.Tables[0].Rows.Count > 0)
@@ -817,7 +813,7 @@ namespace TORVEVIA.CommonComponents.XBackup
                     if (All_dv[i]["machine_name"].ToString().ToLower() == HostName && !System.IO.File.Exists(phd))
                         continue;
                     st = new State(((DateTime)All_dv[i]["backup_finish_date"]).ToString("yyyy-MM-dd HH:mm:ss") + "-" + All_dv[i]["name"].ToString(), All_dv[i]["backup_set_id"].ToString());
-                    cmd.Add(st);
+                    backupSets.Add(st);
                 }
             }
             else
@@ -825,11 +821,11 @@ namespace TORVEVIA.CommonComponents.XBackup
                 // With no recorded sets, a placeholder with value "-1" is shown.
                 // cmdBuckup_SelectedIndexChanged treats "-1" as nothing to list.
                 st = new State("空", "-1");
-                cmd.Add(st);
+                backupSets.Add(st);
             }
 
 
-            cmdBuckup.DataSource = cmd;
+            cmdBuckup.DataSource = backupSets;
             cmdBuckup.DisplayMember = "LongName";
             cmdBuckup.ValueMember = "ShortName";
             cmdBuckup.SelectedIndexChanged += new EventHandler(cmdBuckup_SelectedIndexChanged);
@@ -847,8 +843,8 @@ namespace TORVEVIA.CommonComponents.XBackup
             {
                 AppDomain myDomain = AppDomain.CurrentDomain;
                 IPlatformClient myApp = (IPlatformClient)myDomain.GetData("stub");
-                string xx = (String)myDomain.GetData("svrInstanceID");
-                IDBInfo dbInfo = (myApp as IPlatform).getDBInfo(xx);
+                string svrInstanceID = (String)myDomain.GetData("svrInstanceID");
+                IDBInfo dbInfo = (myApp as IPlatform).getDBInfo(svrInstanceID);
                 // host, databaseName and password are set only for the SqlClient provider. For any
                 // other provider they stay null, yet loading continues.
                 if (dbInfo.getDBMSProvider() == dbInfo.DBMSPROVIDER_SQLCLIENT)
@@ -875,9 +871,9 @@ namespace TORVEVIA.CommonComponents.XBackup
 
         private void btnAdd_Click(object sender, System.EventArgs e)
         {
-            SQLBackup ob = new SQLBackup();
+            SQLBackup backupDialog = new SQLBackup();
             // The backup-set list is reloaded only after the backup dialog returns OK.
-            if (ob.ShowDialog() == DialogResult.OK) InitialAll_Restore();
+            if (backupDialog.ShowDialog() == DialogResult.OK) InitialAll_Restore();
         }
 
         private void cmdBuckup_SelectedIndexChanged(object sender, EventArgs e)
