@@ -477,13 +477,13 @@ namespace TORVEVIA.CommonComponents.XBackup
         /// <summary>
         /// 初始化备份记录
         /// </summary>
-        /// <param name="fileNodes"></param>
-        private void initBackFiles(XmlNodeList fileNodes)
+        /// <param name="taskNodes"></param>
+        private void initBackFiles(XmlNodeList taskNodes)
         {
             XmlNodeList fileNodeList = null;
             XmlNode fileNode = null;
             ListViewItem lvi = null;
-            foreach (XmlElement planele in fileNodes)
+            foreach (XmlElement planele in taskNodes)
             {
                 fileNode = planele.SelectSingleNode("BackupFiles");
                 if (fileNode == null) continue;
@@ -494,7 +494,7 @@ namespace TORVEVIA.CommonComponents.XBackup
                     lvi = new ListViewItem();
                     lvi.Text = "";
                     //备份日期
-                    lvi.SubItems.Add(item.GetAttribute("time").Trim().ToString());
+                    lvi.SubItems.Add(item.GetAttribute("time").Trim());
                     //类型
                     if (planele.GetAttribute("Kind").Trim().ToLower() == "auto")
                     {
@@ -674,27 +674,23 @@ namespace TORVEVIA.CommonComponents.XBackup
         private void lvBackupFiles_ColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e)
         {
             if (lvBackupFiles.Items.Count <= 0) return;
-            string im1 = '▼'.ToString().PadLeft(4, ' ');
-            string im2 = '▲'.ToString().PadLeft(4, ' ');
+            string arrowDown = '▼'.ToString().PadLeft(4, ' ');
+            string arrowUp = '▲'.ToString().PadLeft(4, ' ');
             string head;
-            string tem;
-            // col is the item count, not the column count. The loops below walk rows.
-            int col = lvBackupFiles.Items.Count;
+            int itemCount = lvBackupFiles.Items.Count;
             // sort is static and shared across all instances and columns. Each click flips the
             // direction no matter which column was clicked before.
             if (sort == false)
             {
                 sort = true;
-                tem = lvBackupFiles.Columns[e.Column].Text;
-                head = tem.TrimEnd('▼', '▲', ' ');
-                lvBackupFiles.Columns[e.Column].Text = head + im2;
+                head = lvBackupFiles.Columns[e.Column].Text.TrimEnd('▼', '▲', ' ');
+                lvBackupFiles.Columns[e.Column].Text = head + arrowUp;
             }
             else if (sort == true)
             {
                 sort = false;
-                tem = lvBackupFiles.Columns[e.Column].Text;
-                head = tem.TrimEnd('▼', '▲', ' ');
-                lvBackupFiles.Columns[e.Column].Text = head + im1;
+                head = lvBackupFiles.Columns[e.Column].Text.TrimEnd('▼', '▲', ' ');
+                lvBackupFiles.Columns[e.Column].Text = head + arrowDown;
             }
             lvBackupFiles.ListViewItemSorter = new ListViewItemComparer(e.Column, sort);
             lvBackupFiles.Sort();
@@ -702,14 +698,14 @@ namespace TORVEVIA.CommonComponents.XBackup
             // header is rewritten once per row, which gives the same result each time.
             if (preColNO != -1)
             {
-                for (int i = 0; i < col; i++)
+                for (int i = 0; i < itemCount; i++)
                 {
                     lvBackupFiles.Items[i].UseItemStyleForSubItems = false;
                     if (e.Column != preColNO)
                         lvBackupFiles.Columns[preColNO].Text = lvBackupFiles.Columns[preColNO].Text.TrimEnd('▼', '▲', ' ');
                 }
             }
-            for (int i = 0; i < col; i++)
+            for (int i = 0; i < itemCount; i++)
             {
                 lvBackupFiles.Items[i].UseItemStyleForSubItems = false;
                 preColNO = e.Column;
@@ -825,7 +821,7 @@ namespace TORVEVIA.CommonComponents.XBackup
                     schedule = new Scheduler(computerName);	//其他计算机
                 // The indexer result is used without a null check. A missing task fails inside the
                 // try and is reported as an error.
-                task = schedule.Tasks[((XmlNode)((XmlElement)lvi.Tag).Attributes["Name"]).Value];
+                task = schedule.Tasks[((XmlElement)lvi.Tag).Attributes["Name"].Value];
                 task.Run();
                 // Everything is reloaded after Run. The displayed list reflects whatever the task
                 // has written by the time Run returns.
@@ -892,8 +888,8 @@ namespace TORVEVIA.CommonComponents.XBackup
                 // The scheduled task is deleted first, and then the plan is only flagged with
                 // DelFlag = "true", not removed. Backup records under it stay in the XML and stay
                 // restorable.
-                schedule.Tasks.Delete(((XmlNode)((XmlElement)lvi.Tag).Attributes["Name"]).Value);
-                ((XmlNode)((XmlElement)lvi.Tag).Attributes["DelFlag"]).Value = "true";
+                schedule.Tasks.Delete(((XmlElement)lvi.Tag).Attributes["Name"].Value);
+                ((XmlElement)lvi.Tag).Attributes["DelFlag"].Value = "true";
                 doc.Save(objRestoreAccess.getXMLPath());
                 lvPlans.Items.Remove(lvi);
             }
@@ -954,12 +950,12 @@ namespace TORVEVIA.CommonComponents.XBackup
                     bool have = false;
                     // Only plans with no existing task of the same name are recreated. Existing
                     // tasks are left untouched.
-                    Task tasknew = schedule.Tasks[item.GetAttribute("Name").Trim()];
-                    if (tasknew != null)
+                    Task existingTask = schedule.Tasks[item.GetAttribute("Name").Trim()];
+                    if (existingTask != null)
                     {
                         have = true;
-                        tasknew.Dispose();
-                        tasknew = null;
+                        existingTask.Dispose();
+                        existingTask = null;
                     }
                     if (have) continue;
                     element = item;
@@ -982,7 +978,7 @@ namespace TORVEVIA.CommonComponents.XBackup
                             task.Comment = "iQS数据库每天备份计划";
                             break;
                         case "runweekly":
-                            int i0 = 0;
+                            int dayMask = 0;
                             string[] keys = element.SelectSingleNode("DaysOfTheWeek").InnerText.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                             for (int j = 0; j < keys.Length; j++)
                             {
@@ -993,34 +989,34 @@ namespace TORVEVIA.CommonComponents.XBackup
                                         // 0x2 up to Saturday = 0x40. For example, "1,7" gives 0x3.
                                         // Here the value only serves to reject an empty selection.
                                         // Triggers are still added one per day below.
-                                        i0 = i0 | 0x2;
+                                        dayMask = dayMask | (int)DaysOfTheWeek.Monday;
                                         break;
                                     case "2":
-                                        i0 = i0 | 0x4;
+                                        dayMask = dayMask | (int)DaysOfTheWeek.Tuesday;
                                         break;
                                     case "3":
-                                        i0 = i0 | 0x8;
+                                        dayMask = dayMask | (int)DaysOfTheWeek.Wednesday;
                                         break;
                                     case "4":
-                                        i0 = i0 | 0x10;
+                                        dayMask = dayMask | (int)DaysOfTheWeek.Thursday;
                                         break;
                                     case "5":
-                                        i0 = i0 | 0x20;
+                                        dayMask = dayMask | (int)DaysOfTheWeek.Friday;
                                         break;
                                     case "6":
-                                        i0 = i0 | 0x40;
+                                        dayMask = dayMask | (int)DaysOfTheWeek.Saturday;
                                         break;
                                     case "7":
-                                        i0 = i0 | 0x1;
+                                        dayMask = dayMask | (int)DaysOfTheWeek.Sunday;
                                         break;
                                     default:
-                                        i0 = i0 | 0x2;
+                                        dayMask = dayMask | (int)DaysOfTheWeek.Monday;
                                         break;
                                 }
                             }
                             // The empty entry after the trailing comma is skipped, so an empty list
-                            // of days leaves i0 at 0.
-                            if (i0 == 0) throw new Exception("请确定在星期几进行备份");
+                            // of days leaves dayMask at 0.
+                            if (dayMask == 0) throw new Exception("请确定在星期几进行备份");
                             task = schedule.Tasks.NewTask(objRestoreAccess.GetTaskName(schedule, "RunWeekly"));
                             DateTime beginTime1 = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(element.SelectSingleNode("BeginHour").InnerText), int.Parse(element.SelectSingleNode("BeginMinute").InnerText), DateTime.Now.Second);
                             for (int j = 0; j < keys.Length; j++)
@@ -1107,37 +1103,34 @@ namespace TORVEVIA.CommonComponents.XBackup
         private void lvPlans_ColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e)
         {
             if (lvPlans.Items.Count <= 0) return;
-            string im1 = '▼'.ToString().PadLeft(4, ' ');
-            string im2 = '▲'.ToString().PadLeft(4, ' ');
+            string arrowDown = '▼'.ToString().PadLeft(4, ' ');
+            string arrowUp = '▲'.ToString().PadLeft(4, ' ');
             string head;
-            string tem;
-            int col = lvPlans.Items.Count;
+            int itemCount = lvPlans.Items.Count;
             if (plansort == false)
             {
                 plansort = true;
-                tem = lvPlans.Columns[e.Column].Text;
-                head = tem.TrimEnd('▼', '▲', ' ');
-                lvPlans.Columns[e.Column].Text = head + im2;
+                head = lvPlans.Columns[e.Column].Text.TrimEnd('▼', '▲', ' ');
+                lvPlans.Columns[e.Column].Text = head + arrowUp;
             }
             else if (plansort == true)
             {
                 plansort = false;
-                tem = lvPlans.Columns[e.Column].Text;
-                head = tem.TrimEnd('▼', '▲', ' ');
-                lvPlans.Columns[e.Column].Text = head + im1;
+                head = lvPlans.Columns[e.Column].Text.TrimEnd('▼', '▲', ' ');
+                lvPlans.Columns[e.Column].Text = head + arrowDown;
             }
             lvPlans.ListViewItemSorter = new ListViewItemComparer(e.Column, plansort);
             lvPlans.Sort();
             if (planpreColNO != -1)
             {
-                for (int i = 0; i < col; i++)
+                for (int i = 0; i < itemCount; i++)
                 {
                     lvPlans.Items[i].UseItemStyleForSubItems = false;
                     if (e.Column != planpreColNO)
                         lvPlans.Columns[planpreColNO].Text = lvPlans.Columns[planpreColNO].Text.TrimEnd('▼', '▲', ' ');
                 }
             }
-            for (int i = 0; i < col; i++)
+            for (int i = 0; i < itemCount; i++)
             {
                 lvPlans.Items[i].UseItemStyleForSubItems = false;
                 planpreColNO = e.Column;

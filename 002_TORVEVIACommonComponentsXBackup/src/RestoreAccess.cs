@@ -108,7 +108,7 @@ namespace TORVEVIA.CommonComponents.XBackup
 
             ZipInputStream s = new ZipInputStream(ms);
             ZipEntry theEntry;
-            byte[] a = null;
+            byte[] buffer = null;
             while ((theEntry = s.GetNextEntry()) != null)
             {
                 string fileName = System.IO.Path.GetFileName(theEntry.Name);
@@ -118,14 +118,14 @@ namespace TORVEVIA.CommonComponents.XBackup
                 {
                     MemoryStream m = new MemoryStream();
                     int size = 2048;
-                    a = new byte[2048];
+                    buffer = new byte[2048];
                     while (true)
                     {
                         // Read returns 0 at the end of the current entry, which ends this loop.
-                        size = s.Read(a, 0, a.Length);
+                        size = s.Read(buffer, 0, buffer.Length);
                         if (size > 0)
                         {
-                            m.Write(a, 0, size);
+                            m.Write(buffer, 0, size);
                         }
                         else
                         {
@@ -160,24 +160,24 @@ namespace TORVEVIA.CommonComponents.XBackup
             try
             {
                 Task t = null;
-                if ((st != null))
+                if (st != null)
                 {
 
                     int i = 1;
-                    bool flag = false;
+                    bool taskExists = false;
                     while (true)
                     {
-                        flag = false;
+                        taskExists = false;
                         t = st.Tasks[strStart + i.ToString()];
-                        if ((t != null))
+                        if (t != null)
                         {
-                            flag = true;
+                            taskExists = true;
                             // Only the task's existence matters, so each one found is disposed at
                             // once.
                             t.Dispose();
                             t = null;
                         }
-                        if (flag)
+                        if (taskExists)
                         {
                             i++;
                         }
