@@ -10,7 +10,7 @@ create table if not exists T_Base_SysPara (
 );
 insert ignore into T_Base_SysPara (ParaName, ParaValue, UpdateTime, Enabled) values ('ProductVersion', '5.0.1', '2026-01-01 08:00:00', 1);
 
--- Message processing (001): tables of the mapping files (001_TORVEVIAAppComponentsDownloadPro/mappings),
+-- Message processing: tables of the mapping files (TORVEVIAAppComponentsDownloadProcess/mappings),
 -- of Processor.cs and of the business rules (TORVEVIABusinessRule/ORMapping.xml)
 
 -- HS codes, units and the CIQ-to-HS table (looked up for enterprise products)
